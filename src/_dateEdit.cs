@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using DevExpress.XtraEditors;
+using System.Windows.Forms;
+using DevExpress.XtraEditors.Controls;
+
+namespace PluginInterface
+{
+    /// <summary>
+    /// Date editor that displays and edits dd-MM-yyyy through a regex mask.
+    /// </summary>
+    public class _dateEdit : DateEdit
+    {
+        private System.ComponentModel.IContainer components = null;
+        private DevExpress.XtraEditors.Repository.RepositoryItemDateEdit repositoryItemDateEdit1;
+
+        public _dateEdit()
+        {
+            InitializeComponent();
+            Properties.DisplayFormat.FormatType = DevExpress.Utils.FormatType.DateTime;
+            Properties.DisplayFormat.FormatString = "dd-MM-yyyy";
+            Properties.EditFormat.FormatType = DevExpress.Utils.FormatType.DateTime;
+            Properties.EditFormat.FormatString = "dd-MM-yyyy";
+            Properties.Mask.MaskType = DevExpress.XtraEditors.Mask.MaskType.RegEx;
+            Properties.Mask.EditMask = getEditMask();
+
+        }
+
+        /// <summary>
+        /// The whole pattern is optional, so an empty field also passes the mask.
+        /// </summary>
+        string getEditMask()
+        {
+            string _tt = "(0[1-9]|[1-9]|[12][0-9]|3[01])";
+            return string.Format("^((({0})|({1})[-]{0})[-]{2}\\s+{3}\\s*)?$", "(0[1-9]|1[012]|[1-9])", _tt, "(19|20\\d\\d)", _tt, "(19|20\\d\\d)");
+        }
+
+        public override object EditValue
+        {
+            // Rebuilds the value from its dd-MM-yyyy text plus the time, parsed with the current
+            // culture. Null reads as now, and a failed parse returns the raw base value.
+            get
+            {
+                try
+                {
+                    DateTime dt = DateTime.Now;
+                    if (base.EditValue != null)
+                    {
+                        dt = Convert.ToDateTime(base.EditValue);
+                    }
+                    return Convert.ToDateTime(string.Format("{0:dd-MM-yyyy}", dt) + " " +
+                        dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString() + "." + dt.Millisecond.ToString());
+                }
+                catch
+                {
+                    return base.EditValue;
+                }
+            }
+            set
+            {
+                base.EditValue = value;
+            }
+        }
+
+        protected override void OnPaint(PaintEventArgs pe)
+        {
+            base.OnPaint(pe);
+        }
+        /// <summary>
+        /// Parts split on '-' are read as year, month and day. The month is clamped to 1-12 and the
+        /// day to the month's length, so 24-2-30 becomes 29 Feb 2024. A non-numeric part makes
+        /// Convert.ToInt32 throw.
+        /// </summary>
+        protected override void OnLeave(EventArgs e)
+        {
+            string[] param1 = string.Format("{0}", base.EditValue).Split(new char[] { '-' });
+            int tahun = 1, bulan = 1, hari = 1;
+            if (param1.Length > 0) tahun = Convert.ToInt32(param1[0]);
+            if (param1.Length > 1) bulan = Convert.ToInt32(param1[1]);
+            if (param1.Length > 2) hari = Convert.ToInt32(param1[2]);
+
+            if (tahun < 1000) tahun += 2000;
+            if (bulan <= 0) bulan = 1;
+            if (bulan > 12) bulan = 12;
+            if (hari <= 0) hari = 1;
+            if (hari > DateTime.DaysInMonth(tahun, bulan)) hari = DateTime.DaysInMonth(tahun, bulan);
+            
+            base.EditValue = new DateTime(tahun, bulan, hari, base.DateTime.Hour, base.DateTime.Minute, base.DateTime.Second, base.DateTime.Millisecond);
+
+
+
+            base.OnLeave(e);
+        }
+
+
+        /// <summary>
+        /// Only a date falling on systemdate's day takes systemdate's time of day. Other dates keep
+        /// their own time.
+        /// </summary>
+        public DateTime RevisedEditValue()
+        {
+            return RevisedEditValue(DateTime.Now);
+        }
+        public DateTime RevisedEditValue(DateTime systemdate)
+        {
+            DateTime dtReturn = Convert.ToDateTime(base.EditValue);
+            if (string.Format("{0:dd-MM-yyyy}", dtReturn) == string.Format("{0:dd-MM-yyyy}", systemdate))
+            {
+                dtReturn = new DateTime(dtReturn.Year, dtReturn.Month, dtReturn.Day, systemdate.Hour, systemdate.Minute, systemdate.Second, systemdate.Millisecond);
+            }
+            return dtReturn;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.repositoryItemDateEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemDateEdit();
+            ((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1.VistaTimeProperties)).BeginInit();
+            this.SuspendLayout();
+            this.repositoryItemDateEdit1.Buttons.AddRange(new EditorButton[] { new EditorButton(ButtonPredefines.Combo) });
+            this.repositoryItemDateEdit1.MinValue = new DateTime(2012, 9, 30, 0, 0, 0, 0);
+            this.repositoryItemDateEdit1.Name = "repositoryItem1";
+            this.repositoryItemDateEdit1.VistaTimeProperties.Buttons.AddRange(new EditorButton[] { new EditorButton() });
+            ((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1.VistaTimeProperties)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1)).EndInit();
+            this.ResumeLayout(false);
+        }
+    }
+}
