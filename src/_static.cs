@@ -12,7 +12,9 @@ namespace PluginInterface
     /// </summary>
     public class _static
     {
-        public static System.Resources.ResourceManager Resources ;
+        public static System.Resources.ResourceManager rm = global::PluginInterface.Properties.Resources.ResourceManager;
+
+        public static System.Resources.ResourceManager Resources = rm;
 
         public _static()
         {

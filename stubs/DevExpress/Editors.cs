@@ -1,0 +1,167 @@
+// Stand-in for DevExpress.XtraEditors on plain WinForms: XtraForm is a Form, SimpleButton a
+// Button, LabelControl a Label, PanelControl a Panel, PictureEdit a PictureBox and the text
+// editors are TextBoxes that keep an EditValue beside their text.
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using DevExpress.LookAndFeel;
+using DevExpress.Utils;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.XtraEditors
+{
+    public enum ImageLocation { Default, MiddleCenter, MiddleLeft, MiddleRight }
+
+    public enum LabelAutoSizeMode { Default, None, Horizontal, Vertical }
+
+    public class XtraForm : Form
+    {
+        public XtraForm()
+        {
+            Appearance.Changed += (s, e) =>
+            {
+                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
+            };
+        }
+
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+    }
+
+    public class SimpleButton : Button
+    {
+        private BorderStyles buttonStyle;
+        private ImageLocation imageLocation;
+
+        public SimpleButton()
+        {
+            Appearance.Changed += (s, e) =>
+            {
+                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
+            };
+        }
+
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+
+        public BorderStyles ButtonStyle
+        {
+            get { return buttonStyle; }
+            set
+            {
+                buttonStyle = value;
+                FlatStyle = value == BorderStyles.Default ? FlatStyle.Standard : FlatStyle.Flat;
+                FlatAppearance.BorderSize = value == BorderStyles.NoBorder ? 0 : 1;
+            }
+        }
+
+        public ImageLocation ImageLocation
+        {
+            get { return imageLocation; }
+            set
+            {
+                imageLocation = value;
+                ImageAlign = value == ImageLocation.MiddleLeft ? ContentAlignment.MiddleLeft
+                    : value == ImageLocation.MiddleRight ? ContentAlignment.MiddleRight : ContentAlignment.MiddleCenter;
+            }
+        }
+    }
+
+    public class LabelControl : Label
+    {
+        private LabelAutoSizeMode autoSizeMode = LabelAutoSizeMode.Default;
+
+        public LabelControl()
+        {
+            AutoSize = true;
+            Appearance.Changed += (s, e) =>
+            {
+                if (Appearance.Font != null) Font = Appearance.Font;
+                if (Appearance.ForeColor != Color.Empty) ForeColor = Appearance.ForeColor;
+                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
+            };
+        }
+
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+
+        /// <summary>Vertical keeps the width and wraps the text; None keeps the size as set.</summary>
+        public LabelAutoSizeMode AutoSizeMode
+        {
+            get { return autoSizeMode; }
+            set
+            {
+                autoSizeMode = value;
+                AutoSize = value == LabelAutoSizeMode.Default || value == LabelAutoSizeMode.Horizontal;
+            }
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            TextAlign = Appearance.TextOptions.HAlignment == HorzAlignment.Center ? ContentAlignment.TopCenter
+                : Appearance.TextOptions.HAlignment == HorzAlignment.Far ? ContentAlignment.TopRight : ContentAlignment.TopLeft;
+            base.OnPaint(e);
+        }
+    }
+
+    public class PanelControl : Panel, ISupportInitialize
+    {
+        private BorderStyles borderStyle = BorderStyles.Default;
+
+        public PanelControl()
+        {
+            Appearance.Changed += (s, e) =>
+            {
+                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
+                Invalidate();
+            };
+        }
+
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
+
+        /// <summary>NoBorder draws none; the others draw a line in Appearance.BorderColor.</summary>
+        public new BorderStyles BorderStyle
+        {
+            get { return borderStyle; }
+            set { borderStyle = value; Invalidate(); }
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (borderStyle == BorderStyles.NoBorder) return;
+            Color color = Appearance.BorderColor != Color.Empty ? Appearance.BorderColor : SystemColors.ControlDark;
+            using (Pen pen = new Pen(color))
+            {
+                e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
+            }
+        }
+
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
+
+    public class PictureEdit : PictureBox
+    {
+        private readonly RepositoryItemPictureEdit properties = new RepositoryItemPictureEdit();
+
+        public PictureEdit()
+        {
+            SizeMode = PictureBoxSizeMode.Zoom;
+            properties.Changed += (s, e) =>
+            {
+                BorderStyle = properties.BorderStyle == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle;
+            };
+        }
+
+        public RepositoryItemPictureEdit Properties { get { return properties; } }
+
+        /// <summary>The picture itself: an Image, or null for none.</summary>
+        public object EditValue
+        {
+            get { return Image; }
+            set { Image = value as Image; }
+        }
+    }
+}
