@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Answers the modal windows that the code under test opens: each new form is handed to the
+/// answer function once, and message boxes are recorded with their text and closed.
+/// </summary>
+public sealed class Modal : IDisposable
+{
+    private static readonly FieldInfo MessageBoxText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)?.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+    private readonly Timer timer = new Timer { Interval = 50 };
+    private readonly HashSet<Form> seen = new HashSet<Form>();
+    private readonly Func<Form, DialogResult> answer;
+
+    public List<string> Messages { get; } = new List<string>();
+
+    /// <param name="answer">The result each form other than a message box gets; None leaves it open.</param>
+    public Modal(Func<Form, DialogResult> answer = null, DialogResult messageBoxAnswer = DialogResult.OK)
+    {
+        this.answer = answer ?? (f => DialogResult.OK);
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!form.Visible || seen.Contains(form)) continue;
+                if (MessageBoxText != null && MessageBoxText.DeclaringType.IsInstanceOfType(form))
+                {
+                    seen.Add(form);
+                    Messages.Add((string)MessageBoxText.GetValue(form));
+                    form.DialogResult = messageBoxAnswer;
+                    continue;
+                }
+                DialogResult result = this.answer(form);
+                if (result == DialogResult.None) continue;
+                seen.Add(form);
+                form.DialogResult = result;
+            }
+        };
+        timer.Start();
+    }
+
+    public void Dispose()
+    {
+        timer.Dispose();
+    }
+}
