@@ -37,8 +37,8 @@ namespace PluginInterface
 
         public override object EditValue
         {
-            // Rebuilds the value from its dd-MM-yyyy text plus the time, parsed with the current
-            // culture. Null reads as now, and a failed parse returns the raw base value.
+            // Rebuilds the value from its yyyy-MM-dd text plus the time, an order every culture
+            // parses alike. Null reads as now, and a failed parse returns the raw base value.
             get
             {
                 try
@@ -48,7 +48,7 @@ namespace PluginInterface
                     {
                         dt = Convert.ToDateTime(base.EditValue);
                     }
-                    return Convert.ToDateTime(string.Format("{0:dd-MM-yyyy}", dt) + " " +
+                    return Convert.ToDateTime(string.Format("{0:yyyy-MM-dd}", dt) + " " +
                         dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString() + "." + dt.Millisecond.ToString());
                 }
                 catch
@@ -67,13 +67,14 @@ namespace PluginInterface
             base.OnPaint(pe);
         }
         /// <summary>
-        /// Parts split on '-' are read as year, month and day. The month is clamped to 1-12 and the
-        /// day to the month's length, so 24-2-30 becomes 29 Feb 2024. A non-numeric part makes
-        /// Convert.ToInt32 throw.
+        /// A date is written as year-month-day; typed text that is no date yet is split as it
+        /// stands. Parts split on '-' are read as year, month and day. The month is clamped to 1-12
+        /// and the day to the month's length, so 24-2-30 becomes 29 Feb 2024. A non-numeric part
+        /// makes Convert.ToInt32 throw.
         /// </summary>
         protected override void OnLeave(EventArgs e)
         {
-            string[] param1 = string.Format("{0}", base.EditValue).Split(new char[] { '-' });
+            string[] param1 = string.Format("{0:yyyy-M-d}", base.EditValue).Split(new char[] { '-' });
             int tahun = 1, bulan = 1, hari = 1;
             if (param1.Length > 0) tahun = Convert.ToInt32(param1[0]);
             if (param1.Length > 1) bulan = Convert.ToInt32(param1[1]);

@@ -6,17 +6,12 @@ using Xunit;
 
 public class LoadingTests
 {
-    private static DialogResult LeaveLoadingOpen(Form form)
-    {
-        return DialogResult.None;
-    }
-
     [Fact]
     public void ShowLoadingRunsTheProcessShowsProgressAndReportsSuccess()
     {
         string shownProgress = null;
         bool succeeded = false, failed = false;
-        using (Modal modal = new Modal(LeaveLoadingOpen))
+        using (Modal modal = new Modal())
         {
             FormPlugin.ShowLoading(() =>
             {
@@ -39,7 +34,7 @@ public class LoadingTests
     public void AnErrorInsideShowLoadingGoesToTheLoadingFormAndTheErrorCallback()
     {
         bool succeeded = false, failed = false;
-        using (Modal modal = new Modal(LeaveLoadingOpen))
+        using (Modal modal = new Modal())
         {
             FormPlugin.ShowLoading(() => FormPlugin.SetOrShowErrMsg("ERR: the store is closed"), () => succeeded = true, () => failed = true, "Loading");
 

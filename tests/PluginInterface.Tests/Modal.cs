@@ -20,10 +20,10 @@ public sealed class Modal : IDisposable
 
     public List<string> Messages { get; } = new List<string>();
 
-    /// <param name="answer">The result each form other than a message box gets; None leaves it open.</param>
+    /// <param name="answer">The result each form other than a message box gets; None, the default, leaves it open.</param>
     public Modal(Func<Form, DialogResult> answer = null, DialogResult messageBoxAnswer = DialogResult.OK)
     {
-        this.answer = answer ?? (f => DialogResult.OK);
+        this.answer = answer ?? (f => DialogResult.None);
         timer.Tick += (s, e) =>
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
