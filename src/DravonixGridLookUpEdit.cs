@@ -860,10 +860,10 @@ namespace PluginInterface
                             query += " or ";
                         }
                         // The filter ORs all filter columns. With columns Name and Code, typing
-                        // builds "Name like '%'+<text>+'%' or Code like '%'+<text>+'%'". With
+                        // builds "Name like '%'+'<text>'+'%' or Code like '%'+'<text>'+'%'". With
                         // IsFilterByContains off, the leading '%' is dropped and only prefixes
                         // match.
-                        query = query + col + " like " + (IsFilterByContains ? "'%'+" : "") + FormPlugin.EscapeLikeValue(m_TextEditor.Text) + "+'%'";
+                        query = query + col + " like " + (IsFilterByContains ? "'%'+" : "") + "'" + FormPlugin.EscapeLikeValue(m_TextEditor.Text) + "'+'%'";
                     }
                     m_DropDown_view.ActiveFilterString = query;
                 }

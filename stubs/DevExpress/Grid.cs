@@ -1,11 +1,14 @@
-// Stand-in for DevExpress.XtraGrid: GridControl is a DataGridView; GridView is the component
-// that describes its columns, focus, filter and drawing.
+// Stand-in for DevExpress.XtraGrid: GridControl is a DataGridView in virtual mode; GridView is
+// the component that holds its columns, the rows it shows (a DataView over the DataSource, with
+// the active filter), the focused row, and raises the drawing and mouse events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Drawing;
@@ -18,20 +21,106 @@ namespace DevExpress.XtraGrid
 {
     public class GridControl : DataGridView
     {
+        public const int InvalidRowHandle = int.MinValue;
+
+        private object dataSource;
         private BaseView mainView;
 
         public GridControl()
         {
+            VirtualMode = true;
+            AutoGenerateColumns = false;
+            AllowUserToAddRows = false;
+            AllowUserToDeleteRows = false;
+            AllowUserToResizeRows = false;
+            ReadOnly = true;
+            MultiSelect = false;
+            SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+            BackgroundColor = SystemColors.Window;
             ViewCollection = new ViewRepositoryCollection();
+        }
+
+        /// <summary>A DataTable or DataView whose rows the main view shows.</summary>
+        public new object DataSource
+        {
+            get { return dataSource; }
+            set
+            {
+                dataSource = value;
+                (mainView as ColumnView)?.Bind();
+            }
         }
 
         public BaseView MainView
         {
             get { return mainView; }
-            set { mainView = value; }
+            set
+            {
+                mainView = value;
+                if (value != null) value.GridControl = this;
+            }
         }
 
         public ViewRepositoryCollection ViewCollection { get; }
+
+        private ColumnView View { get { return mainView as ColumnView; } }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            View?.Bind();
+        }
+
+        protected override void OnCellValueNeeded(DataGridViewCellValueEventArgs e)
+        {
+            base.OnCellValueNeeded(e);
+            if (View != null) e.Value = View.GetDisplayText(e.RowIndex, (GridColumn)Columns[e.ColumnIndex].Tag);
+        }
+
+        protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
+        {
+            base.OnCellPainting(e);
+            if (e.RowIndex >= 0 && e.ColumnIndex >= 0 && View != null) View.PaintCell(e, (GridColumn)Columns[e.ColumnIndex].Tag);
+        }
+
+        protected override void OnCurrentCellChanged(EventArgs e)
+        {
+            base.OnCurrentCellChanged(e);
+            if (CurrentCell != null && View != null) View.FocusFromGrid(CurrentCell.RowIndex);
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            mainView?.RaiseMouseDown(e);
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            mainView?.RaiseMouseMove(e);
+        }
+
+        /// <summary>Enter reaches KeyDown instead of moving to the next row.</summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if ((keyData & Keys.KeyCode) == Keys.Enter)
+            {
+                OnKeyDown(new KeyEventArgs(keyData));
+                return true;
+            }
+            return base.ProcessDialogKey(keyData);
+        }
+
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter)
+            {
+                OnKeyDown(e);
+                return true;
+            }
+            return base.ProcessDataGridViewKey(e);
+        }
     }
 
     public class ViewRepositoryCollection
@@ -75,11 +164,28 @@ namespace DevExpress.XtraGrid.Columns
     {
         private readonly List<GridColumn> items = new List<GridColumn>();
 
+        public event EventHandler CollectionChanged;
+
         public int Count { get { return items.Count; } }
         public GridColumn this[int index] { get { return items[index]; } }
-        public void Add(GridColumn column) { items.Add(column); }
-        public void AddRange(GridColumn[] columns) { items.AddRange(columns); }
-        public void Clear() { items.Clear(); }
+
+        public void Add(GridColumn column)
+        {
+            items.Add(column);
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void AddRange(GridColumn[] columns)
+        {
+            items.AddRange(columns);
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Clear()
+        {
+            items.Clear();
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
 
         public GridColumn ColumnByFieldName(string fieldName)
         {
@@ -153,24 +259,34 @@ namespace DevExpress.XtraGrid.Views.Base
         public string Name { get; set; } = string.Empty;
         public GridControl GridControl { get; set; }
 
+        public event MouseEventHandler MouseDown;
         public event MouseEventHandler MouseMove;
 
-        protected void RaiseMouseMove(MouseEventArgs e)
+        internal void RaiseMouseDown(MouseEventArgs e)
+        {
+            MouseDown?.Invoke(this, e);
+        }
+
+        internal void RaiseMouseMove(MouseEventArgs e)
         {
             MouseMove?.Invoke(this, e);
         }
 
         public void BeginInit() { }
-        public void EndInit() { }
+        public virtual void EndInit() { }
     }
 
     public class ColumnView : BaseView
     {
         private string activeFilterString = string.Empty;
+        private DataView rows;
+        private int focusedRowHandle = GridControl.InvalidRowHandle;
+        private bool focusing;
 
         public ColumnView()
         {
             ActiveFilter = new ViewFilter(this);
+            Columns.CollectionChanged += (s, e) => Bind();
         }
 
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
@@ -180,14 +296,115 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public event RowCellCustomDrawEventHandler CustomDrawCell;
 
-        public int FocusedRowHandle { get; set; }
+        public override void EndInit()
+        {
+            Bind();
+        }
 
-        public int RowCount { get { return 0; } }
+        /// <summary>Rebuilds the rows from the grid's DataSource and the grid's columns from Columns.</summary>
+        internal virtual void Bind()
+        {
+            DataTable table = GridControl?.DataSource as DataTable ?? (GridControl?.DataSource as DataView)?.Table;
+            rows = table == null ? null : new DataView(table);
+            ApplyFilter(null);
+            if (GridControl == null) return;
+            GridControl.Columns.Clear();
+            foreach (GridColumn column in Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
+            {
+                DataGridViewTextBoxColumn gridColumn = new DataGridViewTextBoxColumn
+                {
+                    Name = column.FieldName,
+                    HeaderText = column.Caption.Length > 0 ? column.Caption : column.FieldName,
+                    Width = Math.Max(column.Width, 5),
+                    Tag = column,
+                    SortMode = DataGridViewColumnSortMode.NotSortable
+                };
+                if (column.AppearanceHeader.TextOptions.HAlignment == HorzAlignment.Center) gridColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+                if (column.AppearanceHeader.TextOptions.WordWrap == WordWrap.Wrap) gridColumn.HeaderCell.Style.WrapMode = DataGridViewTriState.True;
+                GridControl.Columns.Add(gridColumn);
+            }
+            ShowRows();
+        }
 
+        internal virtual void ShowRows()
+        {
+            if (GridControl == null || GridControl.Columns.Count == 0) return;
+            GridControl.RowCount = RowCount;
+            GridControl.Invalidate();
+            ShowFocus();
+        }
+
+        /// <summary>Applies the filter; the focus stays on its row when that row still shows, else goes to the first row.</summary>
+        private void ApplyFilter(DataRow keepFocusOn)
+        {
+            if (rows == null)
+            {
+                focusedRowHandle = GridControl.InvalidRowHandle;
+                return;
+            }
+            rows.RowFilter = FilterCriteria.ToRowFilter(activeFilterString);
+            int handle = keepFocusOn == null ? -1 : IndexOf(keepFocusOn);
+            focusedRowHandle = handle >= 0 ? handle : (rows.Count > 0 ? 0 : GridControl.InvalidRowHandle);
+        }
+
+        private int IndexOf(DataRow row)
+        {
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (rows[i].Row == row) return i;
+            }
+            return GridControl.InvalidRowHandle;
+        }
+
+        public int FocusedRowHandle
+        {
+            get { return focusedRowHandle; }
+            set
+            {
+                if (!IsDataRow(value)) return;
+                focusedRowHandle = value;
+                ShowFocus();
+            }
+        }
+
+        private void ShowFocus()
+        {
+            GridControl grid = GridControl;
+            if (grid == null || !grid.IsHandleCreated || focusing || grid.Columns.Count == 0) return;
+            focusing = true;
+            try
+            {
+                if (IsDataRow(focusedRowHandle) && focusedRowHandle < grid.RowCount) grid.CurrentCell = grid.Rows[focusedRowHandle].Cells[0];
+                grid.Invalidate();
+            }
+            finally
+            {
+                focusing = false;
+            }
+        }
+
+        internal void FocusFromGrid(int rowIndex)
+        {
+            if (focusing || !IsDataRow(rowIndex)) return;
+            focusedRowHandle = rowIndex;
+            GridControl?.Invalidate();
+        }
+
+        public int RowCount { get { return rows == null ? 0 : rows.Count; } }
+
+        /// <summary>
+        /// The criteria the rows are filtered by, in the form "field like '%'+'text'+'%'" with
+        /// conditions joined by "or"; empty shows every row.
+        /// </summary>
         public string ActiveFilterString
         {
             get { return activeFilterString; }
-            set { activeFilterString = value ?? string.Empty; }
+            set
+            {
+                activeFilterString = value ?? string.Empty;
+                ApplyFilter(GetFocusedDataRow());
+                ShowRows();
+            }
         }
 
         public void ClearColumnsFilter()
@@ -195,9 +412,11 @@ namespace DevExpress.XtraGrid.Views.Base
             ActiveFilterString = string.Empty;
         }
 
+        /// <summary>The handle of the row at dataSourceIndex in the table, or InvalidRowHandle when it does not show.</summary>
         public int GetRowHandle(int dataSourceIndex)
         {
-            return dataSourceIndex;
+            if (rows == null || dataSourceIndex < 0 || dataSourceIndex >= rows.Table.Rows.Count) return GridControl.InvalidRowHandle;
+            return IndexOf(rows.Table.Rows[dataSourceIndex]);
         }
 
         public bool IsDataRow(int rowHandle)
@@ -207,21 +426,115 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public object GetRowCellValue(int rowHandle, string fieldName)
         {
-            return null;
+            if (!IsDataRow(rowHandle) || !rows.Table.Columns.Contains(fieldName)) return null;
+            return rows[rowHandle][fieldName];
         }
 
         public DataRow GetFocusedDataRow()
         {
-            return null;
+            return IsDataRow(focusedRowHandle) ? rows[focusedRowHandle].Row : null;
+        }
+
+        internal string GetDisplayText(int rowHandle, GridColumn column)
+        {
+            return column == null ? string.Empty : column.DisplayFormat.GetDisplayText(GetRowCellValue(rowHandle, column.FieldName));
         }
 
         public void RefreshRow(int rowHandle)
         {
+            if (GridControl != null && rowHandle >= 0 && rowHandle < GridControl.RowCount) GridControl.InvalidateRow(rowHandle);
         }
 
-        protected void RaiseCustomDrawCell(RowCellCustomDrawEventArgs e)
+        /// <summary>
+        /// Paints a cell: the focused row in the selection colours, then RowStyle and CustomDrawCell
+        /// may change the appearance or draw the cell themselves.
+        /// </summary>
+        internal void PaintCell(DataGridViewCellPaintingEventArgs e, GridColumn column)
         {
-            CustomDrawCell?.Invoke(this, e);
+            bool focused = e.RowIndex == focusedRowHandle;
+            AppearanceObject appearance = new AppearanceObject
+            {
+                BackColor = focused ? SystemColors.Highlight : SystemColors.Window,
+                ForeColor = focused ? SystemColors.HighlightText : SystemColors.WindowText,
+                Font = e.CellStyle.Font
+            };
+            OnRowStyle(e.RowIndex, appearance);
+            GraphicsCache cache = new GraphicsCache(e.Graphics);
+            string text = GetDisplayText(e.RowIndex, column);
+            RowCellCustomDrawEventArgs args = new RowCellCustomDrawEventArgs(cache, e.CellBounds, appearance, e.RowIndex, column, text);
+            CustomDrawCell?.Invoke(this, args);
+            if (!args.Handled)
+            {
+                appearance.FillRectangle(cache, e.CellBounds);
+                TextRenderer.DrawText(e.Graphics, text, appearance.Font ?? SystemFonts.DefaultFont, e.CellBounds, appearance.ForeColor,
+                    TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+            }
+            using (Pen pen = new Pen(SystemColors.ControlLight))
+            {
+                e.Graphics.DrawLine(pen, e.CellBounds.Left, e.CellBounds.Bottom - 1, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
+                e.Graphics.DrawLine(pen, e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
+            }
+            e.Handled = true;
+        }
+
+        protected virtual void OnRowStyle(int rowHandle, AppearanceObject appearance)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Reads the criteria a view is filtered by into a DataView RowFilter: string literals joined
+    /// with '+' are one literal there.
+    /// </summary>
+    internal static class FilterCriteria
+    {
+        public static string ToRowFilter(string criteria)
+        {
+            StringBuilder result = new StringBuilder();
+            int i = 0;
+            while (i < criteria.Length)
+            {
+                if (criteria[i] != '\'')
+                {
+                    result.Append(criteria[i++]);
+                    continue;
+                }
+                StringBuilder literal = new StringBuilder();
+                while (true)
+                {
+                    i = ReadLiteral(criteria, i, literal);
+                    int next = i;
+                    while (next < criteria.Length && char.IsWhiteSpace(criteria[next])) next++;
+                    if (next >= criteria.Length || criteria[next] != '+') break;
+                    next++;
+                    while (next < criteria.Length && char.IsWhiteSpace(criteria[next])) next++;
+                    if (next >= criteria.Length || criteria[next] != '\'') break;
+                    i = next;
+                }
+                result.Append('\'').Append(literal.ToString().Replace("'", "''")).Append('\'');
+            }
+            return result.ToString();
+        }
+
+        /// <summary>Reads the quoted literal starting at start into literal; returns the index after it.</summary>
+        private static int ReadLiteral(string text, int start, StringBuilder literal)
+        {
+            int i = start + 1;
+            while (i < text.Length)
+            {
+                if (text[i] == '\'')
+                {
+                    if (i + 1 < text.Length && text[i + 1] == '\'')
+                    {
+                        literal.Append('\'');
+                        i += 2;
+                        continue;
+                    }
+                    return i + 1;
+                }
+                literal.Append(text[i++]);
+            }
+            return i;
         }
     }
 }
@@ -257,14 +570,50 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public event RowStyleEventHandler RowStyle;
 
-        public GridHitInfo CalcHitInfo(Point point)
+        internal override void ShowRows()
         {
-            return new GridHitInfo();
+            if (GridControl != null)
+            {
+                GridControl.ColumnHeadersVisible = OptionsView.ShowColumnHeaders;
+                GridControl.RowHeadersVisible = OptionsView.ShowIndicator;
+                GridControl.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+            }
+            base.ShowRows();
         }
 
+        protected override void OnRowStyle(int rowHandle, AppearanceObject appearance)
+        {
+            RowStyle?.Invoke(this, new RowStyleEventArgs(rowHandle, appearance));
+        }
+
+        /// <summary>Where a point of the grid falls: on a row, on one of its cells, and which row.</summary>
+        public GridHitInfo CalcHitInfo(Point point)
+        {
+            GridHitInfo info = new GridHitInfo();
+            if (GridControl == null) return info;
+            DataGridView.HitTestInfo hit = GridControl.HitTest(point.X, point.Y);
+            if (hit.RowIndex >= 0 && IsDataRow(hit.RowIndex))
+            {
+                info.RowHandle = hit.RowIndex;
+                info.InRow = hit.Type == DataGridViewHitTestType.Cell || hit.Type == DataGridViewHitTestType.RowHeader;
+                info.InRowCell = hit.Type == DataGridViewHitTestType.Cell;
+            }
+            return info;
+        }
+
+        /// <summary>The bounds of the rows on screen; none before the grid is laid out.</summary>
         public object GetViewInfo()
         {
-            return new GridViewInfo();
+            GridViewInfo info = new GridViewInfo();
+            GridControl grid = GridControl;
+            if (grid == null || !grid.IsHandleCreated || grid.RowCount == 0) return info;
+            int first = Math.Max(grid.FirstDisplayedScrollingRowIndex, 0);
+            int count = Math.Max(grid.DisplayedRowCount(true), 1);
+            for (int i = first; i < Math.Min(first + count, grid.RowCount); i++)
+            {
+                info.RowsInfo.Add(new GridRowInfo { Bounds = grid.GetRowDisplayRectangle(i, false) });
+            }
+            return info;
         }
     }
 }
@@ -275,7 +624,7 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     {
         public bool InRow { get; set; }
         public bool InRowCell { get; set; }
-        public int RowHandle { get; set; } = int.MinValue;
+        public int RowHandle { get; set; } = GridControl.InvalidRowHandle;
     }
 
     public class GridRowInfo

@@ -165,8 +165,12 @@ namespace DevExpress.XtraEditors
                     Cursor = Cursors.Default,
                     TabStop = false,
                     FlatStyle = FlatStyle.Flat,
+                    Padding = Padding.Empty,
+                    Font = new Font(FontFamily.GenericSansSerif, 7f),
                     Enabled = source.Enabled
                 };
+                button.Paint += (s, e) => TextRenderer.DrawText(e.Graphics, button.Text, button.Font, button.ClientRectangle, button.Enabled ? SystemColors.ControlText : SystemColors.GrayText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
                 button.Click += (s, e) => OnButtonClick(new ButtonPressedEventArgs(source));
                 source.Changed += (s, e) => button.Enabled = source.Enabled;
                 Controls.Add(button);

@@ -70,6 +70,10 @@ namespace DevExpress.Utils
         /// <summary>Fills the rectangle with BackColor.</summary>
         public void FillRectangle(Drawing.GraphicsCache cache, Rectangle bounds)
         {
+            using (SolidBrush brush = new SolidBrush(backColor))
+            {
+                cache.Graphics.FillRectangle(brush, bounds);
+            }
         }
     }
 }
@@ -94,6 +98,32 @@ namespace DevExpress.Utils.Drawing
         /// <summary>Draws text with the part starting at index and as long as highlight in the highlight colours.</summary>
         public void DrawMultiColorString(GraphicsCache cache, Rectangle bounds, string text, string highlight, AppearanceObject appearance, Color highlightForeColor, Color highlightBackColor, bool caseSensitive, int index)
         {
+            Font font = appearance.Font ?? SystemFonts.DefaultFont;
+            int length = Math.Min(highlight.Length, text.Length - index);
+            string[] parts = { text.Substring(0, index), text.Substring(index, length), text.Substring(index + length) };
+            using (StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone())
+            {
+                format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
+                float x = bounds.X + 2;
+                float y = bounds.Y + (bounds.Height - font.GetHeight(cache.Graphics)) / 2;
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    if (parts[i].Length == 0) continue;
+                    float width = cache.Graphics.MeasureString(parts[i], font, PointF.Empty, format).Width;
+                    if (i == 1)
+                    {
+                        using (SolidBrush back = new SolidBrush(highlightBackColor))
+                        {
+                            cache.Graphics.FillRectangle(back, x, y, width, font.GetHeight(cache.Graphics));
+                        }
+                    }
+                    using (SolidBrush fore = new SolidBrush(i == 1 ? highlightForeColor : appearance.ForeColor))
+                    {
+                        cache.Graphics.DrawString(parts[i], font, fore, new RectangleF(x, y, Math.Max(bounds.Right - x, 0), bounds.Height), format);
+                    }
+                    x += width;
+                }
+            }
         }
     }
 }

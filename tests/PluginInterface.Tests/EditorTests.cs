@@ -116,17 +116,10 @@ public class BtnEditTests : IDisposable
         edit._user_id = 4;
         edit._choosed_id = 1;
         object[] answer = { 3, false };
-        object[] asked = null;
-        TOnSenderCallModule host = (name, param) =>
-        {
-            asked = param;
-            return new ModuleResult(ModuleResultType.OK, answer);
-        };
-        FormPlugin.onSenderCallModule += host;
-        try
+        using (Host host = new Host((name, param) => answer))
         {
             EditorButton("+").PerformClick();
-            Assert.Equal(new object[] { 1, 4 }, asked);
+            Assert.Equal(new object[] { 1, 4 }, host.Asked);
             Assert.Equal(3, edit._choosed_id);
 
             answer = new object[] { -1 };
@@ -140,10 +133,6 @@ public class BtnEditTests : IDisposable
                 Assert.Equal(new[] { "Tidak bisa mengambil type maintenance:\nProducts" }, modal.Messages);
             }
             Assert.Equal(3, edit._choosed_id);
-        }
-        finally
-        {
-            FormPlugin.onSenderCallModule -= host;
         }
     }
 

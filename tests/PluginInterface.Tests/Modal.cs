@@ -50,3 +50,28 @@ public sealed class Modal : IDisposable
         timer.Dispose();
     }
 }
+
+/// <summary>Plays the host's part in module calls for as long as it lives.</summary>
+public sealed class Host : IDisposable
+{
+    private readonly PluginInterface.TOnSenderCallModule handler;
+
+    public Host(Func<string, object[], object[]> module)
+    {
+        handler = (name, param) =>
+        {
+            AskedName = name;
+            Asked = param;
+            return new PluginInterface.ModuleResult(PluginInterface.ModuleResultType.OK, module(name, param));
+        };
+        PluginInterface.FormPlugin.onSenderCallModule += handler;
+    }
+
+    public string AskedName { get; private set; }
+    public object[] Asked { get; private set; }
+
+    public void Dispose()
+    {
+        PluginInterface.FormPlugin.onSenderCallModule -= handler;
+    }
+}

@@ -42,38 +42,25 @@ public class ModuleTests
         Assert.Equal(ModuleResultType.NotHavePermission, refused.resultType);
         Assert.Null(refused.resultList);
 
-        string asked = null;
-        object[] given = null;
-        TOnSenderCallModule host = (name, param) =>
-        {
-            asked = name;
-            given = param;
-            return new ModuleResult(ModuleResultType.OK, new object[] { DialogResult.Yes, true });
-        };
-        FormPlugin.onSenderCallModule += host;
-        try
+        using (Host host = new Host((name, param) => new object[] { DialogResult.Yes, true }))
         {
             ModuleResult result = FormPlugin.ShowModule("Products", 7, "x");
-            Assert.Equal("Products", asked);
-            Assert.Equal(new object[] { 7, "x" }, given);
+            Assert.Equal("Products", host.AskedName);
+            Assert.Equal(new object[] { 7, "x" }, host.Asked);
             Assert.Equal(ModuleResultType.OK, result.resultType);
 
             Assert.Equal(DialogResult.Yes, FormPlugin.UpdateProductCost("1_5", true));
-            Assert.Equal("UpdateProductCost", asked);
-            Assert.Equal(new object[] { "1_5", true, -1 }, given);
+            Assert.Equal("UpdateProductCost", host.AskedName);
+            Assert.Equal(new object[] { "1_5", true, -1 }, host.Asked);
 
             using (FormPlugin form = new FormPlugin())
             {
                 Assert.True(form.OpenExtForm("1_5", "TRD"));
-                Assert.Equal("TradeSalePurchase", asked);
+                Assert.Equal("TradeSalePurchase", host.AskedName);
                 Assert.True(form.OpenExtForm("1_6", "IMP-2"));
-                Assert.Equal("ImportForm", asked);
+                Assert.Equal("ImportForm", host.AskedName);
                 Assert.False(form.OpenExtForm("1_6", "unknown"));
             }
-        }
-        finally
-        {
-            FormPlugin.onSenderCallModule -= host;
         }
     }
 
