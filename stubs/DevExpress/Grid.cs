@@ -12,6 +12,7 @@ using System.Text;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Drawing;
+using DevExpress.XtraPrinting;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
@@ -19,7 +20,7 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace DevExpress.XtraGrid
 {
-    public class GridControl : DataGridView
+    public class GridControl : DataGridView, IPrintable
     {
         public const int InvalidRowHandle = int.MinValue;
 
@@ -64,6 +65,12 @@ namespace DevExpress.XtraGrid
         public ViewRepositoryCollection ViewCollection { get; }
 
         private ColumnView View { get { return mainView as ColumnView; } }
+
+        /// <summary>The main view's visible columns and the rows it shows, as values and as texts.</summary>
+        public void CreateDetail(Document document)
+        {
+            View?.CreateDetail(document);
+        }
 
         protected override void OnHandleCreated(EventArgs e)
         {
@@ -438,6 +445,17 @@ namespace DevExpress.XtraGrid.Views.Base
         internal string GetDisplayText(int rowHandle, GridColumn column)
         {
             return column == null ? string.Empty : column.DisplayFormat.GetDisplayText(GetRowCellValue(rowHandle, column.FieldName));
+        }
+
+        internal void CreateDetail(Document document)
+        {
+            List<GridColumn> columns = Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
+            document.Columns.AddRange(columns.Select(c => c.Caption.Length > 0 ? c.Caption : c.FieldName));
+            for (int handle = 0; handle < RowCount; handle++)
+            {
+                document.Rows.Add(columns.Select(c => GetRowCellValue(handle, c.FieldName)).ToArray());
+                document.RowTexts.Add(columns.Select(c => GetDisplayText(handle, c)).ToArray());
+            }
         }
 
         public void RefreshRow(int rowHandle)
