@@ -18,21 +18,30 @@ public sealed class SqlServerFixture : IDisposable
 
     public SqlServerFixture()
     {
-        server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata("SqlServerStandIn")}\" --port 0 --database \"{database}\" --script \"{Metadata("Schema")}\" --script data.sql")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            WorkingDirectory = Path.GetDirectoryName(typeof(SqlServerFixture).Assembly.Location)
-        });
-        string line = server.StandardOutput.ReadLine() ?? string.Empty;
-        Match port = Regex.Match(line, @"listening on 127\.0\.0\.1:(\d+)");
-        if (!port.Success) throw new InvalidOperationException("The SQL Server stand-in did not start: " + line);
-        ConnectionString = "Data Source=127.0.0.1," + port.Groups[1].Value + ";Initial Catalog=Shop;User ID=sa;Password=standin;Encrypt=False";
+        int port;
+        server = Start("SqlServerStandIn", $"--port 0 --database \"{database}\" --script \"{Metadata("Schema")}\" --script data.sql", out port);
+        ConnectionString = "Data Source=127.0.0.1," + port + ";Initial Catalog=Shop;User ID=sa;Password=standin;Encrypt=False";
         FormPlugin.DBRes.conn = new SqlConnection(ConnectionString);
         FormPlugin.DBRes.conn.Open();
     }
 
     public string ConnectionString { get; }
+
+    /// <summary>Starts a stand-in the build put beside the tests and reads the port it listens on.</summary>
+    internal static Process Start(string standIn, string settings, out int port)
+    {
+        Process process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata(standIn)}\" {settings}")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            WorkingDirectory = Path.GetDirectoryName(typeof(SqlServerFixture).Assembly.Location)
+        });
+        string line = process.StandardOutput.ReadLine() ?? string.Empty;
+        Match listening = Regex.Match(line, @"listening on 127\.0\.0\.1:(\d+)");
+        if (!listening.Success) throw new InvalidOperationException(standIn + " did not start: " + line);
+        port = int.Parse(listening.Groups[1].Value);
+        return process;
+    }
 
     /// <summary>A path the build wrote into the test assembly.</summary>
     internal static string Metadata(string key)
