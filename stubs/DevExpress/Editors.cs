@@ -50,20 +50,39 @@ namespace DevExpress.XtraEditors
             set
             {
                 buttonStyle = value;
-                FlatStyle = value == BorderStyles.Default ? FlatStyle.Standard : FlatStyle.Flat;
-                FlatAppearance.BorderSize = value == BorderStyles.NoBorder ? 0 : 1;
+                Invalidate();
             }
         }
 
         public ImageLocation ImageLocation
         {
             get { return imageLocation; }
-            set
+            set { imageLocation = value; Invalidate(); }
+        }
+
+        /// <summary>
+        /// Paints the face itself: Mono's button leaves out a text that is taller than its inner
+        /// area, as on the small editor buttons.
+        /// </summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Rectangle face = ClientRectangle;
+            e.Graphics.Clear(BackColor);
+            if (buttonStyle == BorderStyles.Default)
             {
-                imageLocation = value;
-                ImageAlign = value == ImageLocation.MiddleLeft ? ContentAlignment.MiddleLeft
-                    : value == ImageLocation.MiddleRight ? ContentAlignment.MiddleRight : ContentAlignment.MiddleCenter;
+                ControlPaint.DrawButton(e.Graphics, face, ButtonState.Normal);
             }
+            else if (buttonStyle != BorderStyles.NoBorder)
+            {
+                ControlPaint.DrawBorder(e.Graphics, face, SystemColors.ControlDark, ButtonBorderStyle.Solid);
+            }
+            if (Image != null)
+            {
+                int x = imageLocation == ImageLocation.MiddleLeft ? 3 : imageLocation == ImageLocation.MiddleRight ? Width - Image.Width - 3 : (Width - Image.Width) / 2;
+                e.Graphics.DrawImage(Image, x, (Height - Image.Height) / 2, Image.Width, Image.Height);
+            }
+            TextRenderer.DrawText(e.Graphics, Text, Font, face, Enabled ? ForeColor : SystemColors.GrayText,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding | TextFormatFlags.SingleLine);
         }
     }
 
