@@ -106,6 +106,31 @@ public class GridLookUpTests : IDisposable
     }
 
     [Fact]
+    public void TheButtonsOpenAndCloseThePopupAndAClickOnARowChoosesIt()
+    {
+        Load();
+        SimpleButton[] buttons = edit.Controls[0].Controls.OfType<PanelControl>().Single().Controls.OfType<SimpleButton>().ToArray();
+        SimpleButton drop = buttons.Single(b => b.Name == "m_DropDownButton"), close = buttons.Single(b => b.Name == "m_CloseButton");
+        bool closed = false;
+        edit.onCloseButton_Click += () => closed = true;
+
+        drop.PerformClick();
+        Assert.Equal(DravonixGridLookUpEdit.eDropState.Dropped, edit.drop_state);
+        close.PerformClick();
+        Assert.Equal(DravonixGridLookUpEdit.eDropState.Closed, edit.drop_state);
+        Assert.True(closed);
+
+        drop.PerformClick();
+        Input.Pump();
+        Rectangle cell = edit.DropDown_grid.GetCellDisplayRectangle(0, 2, false);
+        Input.Raise(edit.DropDown_grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 3, cell.Y + 3, 0));
+        Input.Raise(edit.DropDown_grid, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 3, cell.Y + 3, 0));
+        Assert.Equal(DravonixGridLookUpEdit.eDropState.Closed, edit.drop_state);
+        Assert.Equal(3, edit.ChosenValue);
+        Assert.Equal("Lemon tea", edit.DisplayText);
+    }
+
+    [Fact]
     public void FilterTextIsTakenLiterallyAndMatchesTheAdditionalColumns()
     {
         Load();

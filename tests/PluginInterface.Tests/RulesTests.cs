@@ -31,6 +31,32 @@ public class LicenceTests
     }
 
     [Fact]
+    public void TheWebApiAndItsVatCheckAreRefusedBehindTheGate()
+    {
+        using (FormPlugin form = new FormPlugin())
+        {
+            form.webapi_add_sql_param("@id", "int", 4, 1);
+            FormPlugin.Common_Output fill = form.webapi_dbres_fill_full("select 1", "db", "note");
+            Assert.False(fill.is_succeeded);
+            Assert.Null(form.webapi_sql_params);
+            Assert.False(form.webapi_run_query("api/x", "{}", "x").is_succeeded);
+
+            string logged = null;
+            TOnWriteLog log = (msg, type, color, bold, home, db, click, ext, font) => logged = type + " " + msg;
+            FormPlugin.onWriteLog += log;
+            try
+            {
+                Assert.False(form.CheckIfDravonixDisabledVAT());
+                Assert.StartsWith("ErrorMessage ", logged);
+            }
+            finally
+            {
+                FormPlugin.onWriteLog -= log;
+            }
+        }
+    }
+
+    [Fact]
     public void ActivationCodesThatDoNotFitTheSerialAreRefused()
     {
         Assert.Equal(-1, FormPlugin.CheckActivationCode("20240117", "123456789012345"));
@@ -241,7 +267,7 @@ public class SettingsTests
     [Fact]
     public void CreateOrSaveParamsFileWritesTheSettings()
     {
-        string path = Application.StartupPath + "\\Params.txt";
+        string path = Path.Combine(Application.StartupPath, "Params.txt");
         FormPlugin.DefaultSettings.district_code = "0024";
         try
         {
