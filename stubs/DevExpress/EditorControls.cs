@@ -1,8 +1,6 @@
 // Stand-in for DevExpress.XtraEditors.Controls and .Mask: editor buttons, lookup columns and
 // the enums the editors are set up with.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using DevExpress.Utils;
 
 namespace DevExpress.XtraEditors.Controls
@@ -40,29 +38,8 @@ namespace DevExpress.XtraEditors.Controls
         public event EventHandler Changed;
     }
 
-    public class EditorButtonCollection : IEnumerable<EditorButton>
+    public class EditorButtonCollection : ChangeNotifyingCollection<EditorButton>
     {
-        private readonly List<EditorButton> items = new List<EditorButton>();
-
-        public event EventHandler CollectionChanged;
-
-        public int Count { get { return items.Count; } }
-        public EditorButton this[int index] { get { return items[index]; } }
-
-        public void Add(EditorButton button)
-        {
-            items.Add(button);
-            CollectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void AddRange(EditorButton[] buttons)
-        {
-            items.AddRange(buttons);
-            CollectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public IEnumerator<EditorButton> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }
 
     public class ButtonPressedEventArgs : EventArgs
@@ -102,17 +79,8 @@ namespace DevExpress.XtraEditors.Controls
         public HorzAlignment Alignment { get; set; }
     }
 
-    public class LookUpColumnInfoCollection : IEnumerable<LookUpColumnInfo>
+    public class LookUpColumnInfoCollection : ChangeNotifyingCollection<LookUpColumnInfo>
     {
-        private readonly List<LookUpColumnInfo> items = new List<LookUpColumnInfo>();
-
-        public int Count { get { return items.Count; } }
-        public LookUpColumnInfo this[int index] { get { return items[index]; } }
-        public void Add(LookUpColumnInfo column) { items.Add(column); }
-        public void Clear() { items.Clear(); }
-
-        public IEnumerator<LookUpColumnInfo> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }
 }
 

@@ -2,7 +2,6 @@
 // the component that holds its columns, the rows it shows (a DataView over the DataSource, with
 // the active filter), the focused row, and raises the drawing and mouse events.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -167,40 +166,12 @@ namespace DevExpress.XtraGrid.Columns
         public OptionsColumnFilter OptionsFilter { get; } = new OptionsColumnFilter();
     }
 
-    public class GridColumnCollection : IEnumerable<GridColumn>
+    public class GridColumnCollection : ChangeNotifyingCollection<GridColumn>
     {
-        private readonly List<GridColumn> items = new List<GridColumn>();
-
-        public event EventHandler CollectionChanged;
-
-        public int Count { get { return items.Count; } }
-        public GridColumn this[int index] { get { return items[index]; } }
-
-        public void Add(GridColumn column)
-        {
-            items.Add(column);
-            CollectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void AddRange(GridColumn[] columns)
-        {
-            items.AddRange(columns);
-            CollectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void Clear()
-        {
-            items.Clear();
-            CollectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
         public GridColumn ColumnByFieldName(string fieldName)
         {
-            return items.Find(c => c.FieldName == fieldName);
+            return this.FirstOrDefault(c => c.FieldName == fieldName);
         }
-
-        public IEnumerator<GridColumn> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }
 }
 

@@ -1,6 +1,8 @@
 // Stand-in for DevExpress.Utils and DevExpress.LookAndFeel: formats, alignments and the
 // appearance objects that the editors, the grid and the forms read and set.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 
 namespace DevExpress.Utils
@@ -16,6 +18,38 @@ namespace DevExpress.Utils
     public enum DefaultBoolean { True, False, Default }
 
     public enum ToolTipIconType { None, Application, Asterisk, Error, Exclamation, Hand, Information, Question, Warning, WindLogo }
+
+    /// <summary>A list of an editor's or a view's parts that tells its owner when it changes.</summary>
+    public class ChangeNotifyingCollection<T> : IEnumerable<T>
+    {
+        private readonly List<T> items = new List<T>();
+
+        public event EventHandler CollectionChanged;
+
+        public int Count { get { return items.Count; } }
+        public T this[int index] { get { return items[index]; } }
+
+        public void Add(T item)
+        {
+            items.Add(item);
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void AddRange(T[] range)
+        {
+            items.AddRange(range);
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Clear()
+        {
+            items.Clear();
+            CollectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public IEnumerator<T> GetEnumerator() { return items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
+    }
 
     /// <summary>A format type and string, and the text a value shows through them.</summary>
     public class FormatInfo
