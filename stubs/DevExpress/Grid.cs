@@ -118,14 +118,10 @@ namespace DevExpress.XtraGrid
             return base.ProcessDialogKey(keyData);
         }
 
+        /// <summary>OnKeyDown has raised KeyDown for Enter already; the grid does not move on.</summary>
         protected override bool ProcessDataGridViewKey(KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter)
-            {
-                OnKeyDown(e);
-                return true;
-            }
-            return base.ProcessDataGridViewKey(e);
+            return e.KeyCode == Keys.Enter || base.ProcessDataGridViewKey(e);
         }
     }
 

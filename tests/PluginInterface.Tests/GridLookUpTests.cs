@@ -128,6 +128,12 @@ public class GridLookUpTests : IDisposable
         Assert.Equal(DravonixGridLookUpEdit.eDropState.Closed, edit.drop_state);
         Assert.Equal(3, edit.ChosenValue);
         Assert.Equal("Lemon tea", edit.DisplayText);
+
+        drop.PerformClick();
+        edit.DropDown_view.FocusedRowHandle = 0;
+        Input.Press(edit.DropDown_grid, Keys.Enter);
+        Assert.Equal(DravonixGridLookUpEdit.eDropState.Closed, edit.drop_state);
+        Assert.Equal(1, edit.ChosenValue);
     }
 
     [Fact]
