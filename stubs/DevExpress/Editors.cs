@@ -20,10 +20,7 @@ namespace DevExpress.XtraEditors
     {
         public XtraForm()
         {
-            Appearance.Changed += (s, e) =>
-            {
-                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
-            };
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
         }
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -36,10 +33,7 @@ namespace DevExpress.XtraEditors
 
         public SimpleButton()
         {
-            Appearance.Changed += (s, e) =>
-            {
-                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
-            };
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
         }
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -93,12 +87,7 @@ namespace DevExpress.XtraEditors
         public LabelControl()
         {
             AutoSize = true;
-            Appearance.Changed += (s, e) =>
-            {
-                if (Appearance.Font != null) Font = Appearance.Font;
-                if (Appearance.ForeColor != Color.Empty) ForeColor = Appearance.ForeColor;
-                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
-            };
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
         }
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -130,7 +119,7 @@ namespace DevExpress.XtraEditors
         {
             Appearance.Changed += (s, e) =>
             {
-                if (Appearance.BackColor != Color.Empty) BackColor = Appearance.BackColor;
+                Appearance.ApplyTo(this);
                 Invalidate();
             };
         }

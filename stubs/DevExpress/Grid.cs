@@ -160,6 +160,12 @@ namespace DevExpress.XtraGrid.Columns
         public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
         public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
         public OptionsColumnFilter OptionsFilter { get; } = new OptionsColumnFilter();
+
+        /// <summary>The header text: the caption, or the field name when there is none.</summary>
+        public string GetCaption()
+        {
+            return Caption.Length > 0 ? Caption : FieldName;
+        }
     }
 
     public class GridColumnCollection : ChangeNotifyingCollection<GridColumn>
@@ -270,6 +276,12 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public event RowCellCustomDrawEventHandler CustomDrawCell;
 
+        /// <summary>The visible columns in their VisibleIndex order.</summary>
+        public List<GridColumn> VisibleColumns
+        {
+            get { return Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList(); }
+        }
+
         public override void EndInit()
         {
             Bind();
@@ -283,12 +295,12 @@ namespace DevExpress.XtraGrid.Views.Base
             ApplyFilter(null);
             if (GridControl == null) return;
             GridControl.Columns.Clear();
-            foreach (GridColumn column in Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
+            foreach (GridColumn column in VisibleColumns)
             {
                 DataGridViewTextBoxColumn gridColumn = new DataGridViewTextBoxColumn
                 {
                     Name = column.FieldName,
-                    HeaderText = column.Caption.Length > 0 ? column.Caption : column.FieldName,
+                    HeaderText = column.GetCaption(),
                     Width = Math.Max(column.Width, 5),
                     Tag = column,
                     SortMode = DataGridViewColumnSortMode.NotSortable
@@ -416,8 +428,8 @@ namespace DevExpress.XtraGrid.Views.Base
 
         internal void CreateDetail(Document document)
         {
-            List<GridColumn> columns = Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
-            document.Columns.AddRange(columns.Select(c => c.Caption.Length > 0 ? c.Caption : c.FieldName));
+            List<GridColumn> columns = VisibleColumns;
+            document.Columns.AddRange(columns.Select(c => c.GetCaption()));
             for (int handle = 0; handle < RowCount; handle++)
             {
                 document.Rows.Add(columns.Select(c => GetRowCellValue(handle, c.FieldName)).ToArray());
@@ -445,7 +457,7 @@ namespace DevExpress.XtraGrid.Views.Base
             };
             OnRowStyle(e.RowIndex, appearance);
             GraphicsCache cache = new GraphicsCache(e.Graphics);
-            string text = GetDisplayText(e.RowIndex, column);
+            string text = Convert.ToString(e.FormattedValue);
             RowCellCustomDrawEventArgs args = new RowCellCustomDrawEventArgs(cache, e.CellBounds, appearance, e.RowIndex, column, text);
             CustomDrawCell?.Invoke(this, args);
             if (!args.Handled)

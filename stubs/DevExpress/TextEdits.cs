@@ -157,20 +157,17 @@ namespace DevExpress.XtraEditors
             foreach (EditorButton editorButton in Properties.Buttons)
             {
                 EditorButton source = editorButton;
-                Button button = new Button
+                SimpleButton button = new SimpleButton
                 {
                     Text = source.Kind == ButtonPredefines.Combo ? "v" : source.Kind == ButtonPredefines.Plus ? "+" : source.Kind == ButtonPredefines.Delete ? "x" : "...",
+                    ButtonStyle = BorderStyles.Simple,
                     Width = 18,
                     Dock = DockStyle.Right,
                     Cursor = Cursors.Default,
                     TabStop = false,
-                    FlatStyle = FlatStyle.Flat,
-                    Padding = Padding.Empty,
                     Font = new Font(FontFamily.GenericSansSerif, 7f),
                     Enabled = source.Enabled
                 };
-                button.Paint += (s, e) => TextRenderer.DrawText(e.Graphics, button.Text, button.Font, button.ClientRectangle, button.Enabled ? SystemColors.ControlText : SystemColors.GrayText,
-                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
                 button.Click += (s, e) => OnButtonClick(new ButtonPressedEventArgs(source));
                 source.Changed += (s, e) => button.Enabled = source.Enabled;
                 Controls.Add(button);

@@ -101,6 +101,14 @@ namespace DevExpress.Utils
             Changed?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>Gives the control the colours and font that are set.</summary>
+        public void ApplyTo(System.Windows.Forms.Control control)
+        {
+            if (backColor != Color.Empty) control.BackColor = backColor;
+            if (foreColor != Color.Empty) control.ForeColor = foreColor;
+            if (font != null) control.Font = font;
+        }
+
         /// <summary>Fills the rectangle with BackColor.</summary>
         public void FillRectangle(Drawing.GraphicsCache cache, Rectangle bounds)
         {
