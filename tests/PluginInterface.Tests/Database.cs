@@ -83,22 +83,3 @@ public sealed class SqlServerFixture : IDisposable
 public class DatabaseCollection : ICollectionFixture<SqlServerFixture>
 {
 }
-
-/// <summary>Catches what SetOrShowErrMsg reports by giving it a loading form that is not shown.</summary>
-public sealed class Reports : IDisposable
-{
-    private readonly FLoadingForm loading = new FLoadingForm(() => { }, string.Empty);
-
-    public Reports()
-    {
-        FormPlugin.fLoadingForm = loading;
-    }
-
-    public string Text { get { return loading.err_msg; } }
-
-    public void Dispose()
-    {
-        FormPlugin.fLoadingForm = null;
-        loading.Dispose();
-    }
-}

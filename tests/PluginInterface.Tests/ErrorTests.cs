@@ -4,20 +4,18 @@ using Xunit;
 
 public class ErrorTests : IDisposable
 {
-    private readonly FLoadingForm loading = new FLoadingForm(() => { }, string.Empty);
+    private readonly Reports reports = new Reports();
     private readonly _Error error = new _Error();
     private int raised;
 
     public ErrorTests()
     {
-        FormPlugin.fLoadingForm = loading;
         error.onError += () => raised++;
     }
 
     public void Dispose()
     {
-        FormPlugin.fLoadingForm = null;
-        loading.Dispose();
+        reports.Dispose();
     }
 
     private static Exception Coded(string code, string message)
@@ -31,7 +29,7 @@ public class ErrorTests : IDisposable
     public void AMessageIsReportedWithItsPlaceAndRaisesOnError()
     {
         error.Write("Sales", "FSale", "bad total");
-        Assert.Equal("bad total…module：Sales…form：FSale", loading.err_msg);
+        Assert.Equal("bad total…module：Sales…form：FSale", reports.Text);
         Assert.Equal(1, raised);
     }
 
@@ -39,10 +37,10 @@ public class ErrorTests : IDisposable
     public void SpecialCodesShowTheirShortMessageWithoutOnError()
     {
         error.Write("Sales", "FSale", Coded("33301", "Locked (一切) 資訊：detail"));
-        Assert.Equal("Locked", loading.err_msg);
+        Assert.Equal("Locked", reports.Text);
 
         error.Write("Sales", "FSale", Coded("13326", "in use"));
-        Assert.EndsWith("此使用者已被勾選，不可刪除型號資料！<br>in use", loading.err_msg);
+        Assert.EndsWith("此使用者已被勾選，不可刪除型號資料！<br>in use", reports.Text);
         Assert.Equal(0, raised);
     }
 
@@ -50,8 +48,8 @@ public class ErrorTests : IDisposable
     public void ACodeWhoseTextDoesNotMatchFallsThroughToTheFullReport()
     {
         error.Write("Sales", "FSale", Coded("85300", "other text"));
-        Assert.Contains("other text", loading.err_msg);
-        Assert.EndsWith("…module：Sales…form：FSale", loading.err_msg);
+        Assert.Contains("other text", reports.Text);
+        Assert.EndsWith("…module：Sales…form：FSale", reports.Text);
         Assert.Equal(1, raised);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using PluginInterface;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -54,7 +55,7 @@ public sealed class Modal : IDisposable
 /// <summary>Plays the host's part in module calls for as long as it lives.</summary>
 public sealed class Host : IDisposable
 {
-    private readonly PluginInterface.TOnSenderCallModule handler;
+    private readonly TOnSenderCallModule handler;
 
     public Host(Func<string, object[], object[]> module)
     {
@@ -62,9 +63,9 @@ public sealed class Host : IDisposable
         {
             AskedName = name;
             Asked = param;
-            return new PluginInterface.ModuleResult(PluginInterface.ModuleResultType.OK, module(name, param));
+            return new ModuleResult(ModuleResultType.OK, module(name, param));
         };
-        PluginInterface.FormPlugin.onSenderCallModule += handler;
+        FormPlugin.onSenderCallModule += handler;
     }
 
     public string AskedName { get; private set; }
@@ -72,6 +73,25 @@ public sealed class Host : IDisposable
 
     public void Dispose()
     {
-        PluginInterface.FormPlugin.onSenderCallModule -= handler;
+        FormPlugin.onSenderCallModule -= handler;
+    }
+}
+
+/// <summary>Catches what SetOrShowErrMsg reports by giving it a loading form that is not shown.</summary>
+public sealed class Reports : IDisposable
+{
+    private readonly FLoadingForm loading = new FLoadingForm(() => { }, string.Empty);
+
+    public Reports()
+    {
+        FormPlugin.fLoadingForm = loading;
+    }
+
+    public string Text { get { return loading.err_msg; } }
+
+    public void Dispose()
+    {
+        FormPlugin.fLoadingForm = null;
+        loading.Dispose();
     }
 }
