@@ -1412,6 +1412,8 @@ namespace PluginInterface
                     phf.Owner = this.popup_owner_form;
                 }
                 phf.Show();
+                // Showing the popup takes the keyboard focus. Typing goes on in the text box.
+                m_TextEditor.Focus();
                 drop_state = eDropState.Dropped;
                 Invalidate();
 
@@ -1808,8 +1810,8 @@ namespace PluginInterface
                     Top = toolbarPanel.Top-1
                 };
                 p.BringToFront();
-                // Focus goes back to the owner form, so typing continues in the text box while the
-                // popup is visible.
+                // Focus goes back to the owner form, and DropDown_Open hands it to the text box, so
+                // typing continues there while the popup is visible.
                 Owner.Activate();
                 base.OnShown(e);
             }

@@ -24,6 +24,15 @@ internal static class Input
         Raise(control, "OnKeyUp", new KeyEventArgs(key));
     }
 
+    /// <summary>Types the text through the X server, with the pointer over the control, as a user does.</summary>
+    public static void TypeOnKeyboard(Control control, string text)
+    {
+        Point at = control.PointToScreen(new Point(3, 3));
+        System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X} {at.Y} type {text}").WaitForExit();
+        System.Threading.Thread.Sleep(100);
+        Pump();
+    }
+
     public static void Pump()
     {
         for (int i = 0; i < 5; i++) Application.DoEvents();
@@ -89,8 +98,12 @@ public class GridLookUpTests : IDisposable
         object chosen = null;
         edit.onValueChanged += v => chosen = v;
 
-        Type("tea");
+        edit.TheTextEditor.Focus();
+        Input.TypeOnKeyboard(edit.TheTextEditor, "t");
         Assert.Equal(DravonixGridLookUpEdit.eDropState.Dropped, edit.drop_state);
+        Assert.True(edit.TheTextEditor.Focused);
+        Input.TypeOnKeyboard(edit.TheTextEditor, "ea");
+        Assert.Equal("tea", edit.TheTextEditor.Text);
         Assert.Equal(new[] { "Green tea", "Lemon tea" }, ShownNames());
 
         Input.Press(edit.TheTextEditor, Keys.Down);
