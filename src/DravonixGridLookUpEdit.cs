@@ -181,9 +181,8 @@ namespace PluginInterface
                     DataTable dt = (DataTable)m_DropDown_grid.DataSource;
                     DataRow[] dra;
                     {
-                        // The text is matched against ValueColumn, not DisplayColumn, and the
-                        // first match is focused.
-                        dra = dt.Select(ValueColumn + "= '" + FormPlugin.EscapeEqualOperator(m_TextEditor.Text) + "'");
+                        // The first row whose DisplayColumn holds the text is focused.
+                        dra = dt.Select(DisplayColumn + "= '" + FormPlugin.EscapeEqualOperator(m_TextEditor.Text) + "'");
                     }
                     if (dra.Length > 0)
                     {
@@ -564,12 +563,11 @@ namespace PluginInterface
         {
             int button_count = 0;
             // Buttons are 20 px wide with a 1 px gap, in the order drop, browse, close. With three
-            // visible buttons, their Left values are 0, 21 and 42 and the panel is 62 px. Visible
-            // reads false while any parent is hidden, so a call before the control is shown counts
-            // no buttons.
+            // visible buttons, their Left values are 0, 21 and 42 and the panel is 62 px. The Show
+            // flags count, not Visible, which reads false while any parent is hidden.
             foreach (var b in new SimpleButton[]{m_DropDownButton,m_BrowseButton,m_CloseButton})
             {
-                if (b.Visible)
+                if (b == m_DropDownButton ? m_IsShowDropDownButton : b == m_BrowseButton ? m_IsShowBrowseButton : m_IsShowCloseButton)
                 {
                     button_count++;
                     b.Left = (button_count-1) * 20 + (button_count-1) * 1;
@@ -645,13 +643,13 @@ namespace PluginInterface
                     else
                     if (dt.Columns[ValueColumn].DataType == typeof(string))
                     {
-                        // String keys are quoted in the filter expression. Other types are written
-                        // unquoted, so their ToString form has to be a valid DataTable literal.
+                        // String keys are quoted in the filter expression. Other types are compared
+                        // as values of the column's type, so no date or decimal literal is written.
                         dra = dt.Select(ValueColumn + " = '" + FormPlugin.EscapeEqualOperator(val.ToString()) + "'");
                     }
                     else
                     {
-                        dra = dt.Select(ValueColumn + " = " + val.ToString());
+                        dra = dt.Select().Where(r => Convert.ChangeType(val, dt.Columns[ValueColumn].DataType).Equals(r[ValueColumn])).ToArray();
                     }
                 }
                 if ((dra != null) && (dra.Length > 0))
@@ -752,6 +750,7 @@ namespace PluginInterface
             }
             sda.Dispose();
             m_DropDown_grid.DataSource = ds.Tables[tTableDropDown];
+            UpdateFilterColumns();
             return true;
         }
 
@@ -770,7 +769,7 @@ namespace PluginInterface
             {
                 return null;
             }
-            if (this.ChosenValue == null)
+            if (this.ChosenValue == null || this.ChosenValue == DBNull.Value)
             {
                 return null;
             }
@@ -784,7 +783,7 @@ namespace PluginInterface
                 }
                 if (ValueColumnType == typeof(int) || ValueColumnType == typeof(decimal) || ValueColumnType == typeof(float) || ValueColumnType == typeof(double))
                 {
-                    dra = dt.Select(ValueColumn + " = " + this.ChosenValue.ToString());
+                    dra = dt.Select(ValueColumn + " = " + Convert.ToString(this.ChosenValue, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 if (ValueColumnType == typeof(bool) || ValueColumnType == typeof(Boolean))
                 {
@@ -908,7 +907,7 @@ namespace PluginInterface
                             }
                         }
                         if ((((m_ChosenValue == null || m_ChosenValue == DBNull.Value) && (val == null || val == DBNull.Value))
-                            || (m_ChosenValue != val))
+                            || !Equals(m_ChosenValue, val))
                         )
                         {
                             m_ChosenValue = val;

@@ -273,10 +273,15 @@ public class LookupLoadingTests
             Assert.Equal("please set DB_Query property", errors.Single());
 
             edit.DB_Query = "SELECT id, name FROM tProduct ORDER BY name";
-            Assert.True(edit.LoadDropDownList());
             edit.DropDown_Columns = "name|150|Name";
+            Assert.True(edit.LoadDropDownList());
             edit.ChosenValue = 3;
             Assert.Equal("Milk", edit.DisplayText);
+            Input.Press(edit.TheTextEditor, Keys.A);
+            edit.TheTextEditor.Text = "co";
+            Input.Pump();
+            Assert.Equal("Black coffee", edit.DropDown_view.GetRowCellValue(0, "name"));
+            Assert.Equal(1, edit.DropDown_view.RowCount);
 
             edit.DB_Query = "SELECT id, name FROM tNothing";
             Assert.False(edit.LoadDropDownList());

@@ -65,10 +65,11 @@ public class GridLookUpTests : IDisposable
         table.Columns.Add("name", typeof(string));
         table.Columns.Add("code", typeof(string));
         table.Columns.Add("made", typeof(DateTime));
-        table.Rows.Add(1, "1_1", "Green tea", "T-100", new DateTime(2026, 1, 5));
-        table.Rows.Add(2, "1_2", "Black coffee", "C-200", new DateTime(2026, 2, 5));
-        table.Rows.Add(3, "1_3", "Lemon tea", "T-300", new DateTime(2026, 3, 5));
-        table.Rows.Add(4, "1_4", "Milk", "M-400", new DateTime(2026, 4, 5));
+        table.Columns.Add("price", typeof(decimal));
+        table.Rows.Add(1, "1_1", "Green tea", "T-100", new DateTime(2026, 1, 5), 3.5m);
+        table.Rows.Add(2, "1_2", "Black coffee", "C-200", new DateTime(2026, 2, 5), 7.25m);
+        table.Rows.Add(3, "1_3", "Lemon tea", "T-300", new DateTime(2026, 3, 5), 4m);
+        table.Rows.Add(4, "1_4", "Milk", "M-400", new DateTime(2026, 4, 5), 1.2m);
         return table;
     }
 
@@ -133,6 +134,14 @@ public class GridLookUpTests : IDisposable
         Assert.Equal(DravonixGridLookUpEdit.eDropState.Closed, edit.drop_state);
         Assert.True(closed);
 
+        using (Form notShown = new Form())
+        using (DravonixGridLookUpEdit hidden = new DravonixGridLookUpEdit())
+        {
+            notShown.Controls.Add(hidden);
+            hidden.IsShowBrowseButton = false;
+            Assert.Equal(41, hidden.Controls[0].Controls.OfType<PanelControl>().Single().Width);
+        }
+
         drop.PerformClick();
         Input.Pump();
         Rectangle cell = edit.DropDown_grid.GetCellDisplayRectangle(0, 2, false);
@@ -181,6 +190,8 @@ public class GridLookUpTests : IDisposable
         edit.ChosenValue = 2;
         Assert.Equal("Black coffee", edit.DisplayText);
         Assert.Equal(1, edit.DropDown_view.FocusedRowHandle);
+        edit.DisplayText = "Lemon tea";
+        Assert.Equal(2, edit.DropDown_view.FocusedRowHandle);
 
         edit.ValueColumn = "nope";
         edit.ChosenValue = 1;
@@ -208,6 +219,22 @@ public class GridLookUpTests : IDisposable
         edit.ValueColumnType = typeof(long);
         Assert.Null(edit.GetColumnValue("name"));
 
+        System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            edit.ValueColumn = "price";
+            edit.ValueColumnType = typeof(decimal);
+            edit.ChosenValue = 7.25m;
+            Assert.Equal("Black coffee", edit.DisplayText);
+            Assert.Equal("Black coffee", edit.GetColumnValue("name"));
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
+
+        edit.ValueColumn = "IdStr";
         edit.ValueColumnType = typeof(int);
         Assert.Null(edit.GetColumnValue("name"));
         Assert.StartsWith("exception occured while selecting data from drop down list for field name : ", errors.Single());
