@@ -137,9 +137,9 @@ namespace PluginInterface
                             lc.FormatType = FormatType.Custom;
                             lc.Alignment = DevExpress.Utils.HorzAlignment.Far;
                         }
-                        else
+                        else if (!Data.Tables.IndexOf(DS_NAME).Equals(-1))
                         {
-                            Type tp = Data.Tables[DS_NAME].Columns[ss[0]].DataType;
+                            Type tp = Data.Tables[DS_NAME].Columns[ss[0].Trim()].DataType;
                             // Numeric columns without a format get two decimals, Int32 included,
                             // so 5 shows as 5.00.
                             if (tp == typeof(Int32) || tp == typeof(Double) || tp == typeof(decimal) || tp == typeof(float))

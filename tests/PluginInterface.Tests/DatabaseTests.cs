@@ -256,6 +256,14 @@ public class LookupLoadingTests
                 Assert.Equal(50, edit._choosed_id);
                 Assert.Equal("Rice", edit.Text);
             }
+
+            using (Reports reports = new Reports())
+            {
+                edit._sSQL = "SELECT id, name FROM tNothing";
+                edit._sViewValue = "name|150|Name";
+                Assert.StartsWith("SELECT id, name FROM tNothingSQLite Error 1", reports.Text);
+            }
+            Assert.Equal(150, edit.Properties.PopupWidth);
         }
     }
 
