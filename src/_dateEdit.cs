@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DevExpress.XtraEditors;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Controls;
@@ -32,13 +33,14 @@ namespace PluginInterface
         string getEditMask()
         {
             string _tt = "(0[1-9]|[1-9]|[12][0-9]|3[01])";
-            return string.Format("^((({0})|({1})[-]{0})[-]{2}\\s+{3}\\s*)?$", "(0[1-9]|1[012]|[1-9])", _tt, "(19|20\\d\\d)", _tt, "(19|20\\d\\d)");
+            return string.Format("^((({0})|({1})[-]{0})[-]{2}\\s*)?$", "(0[1-9]|1[012]|[1-9])", _tt, "((19|20)\\d\\d)");
         }
 
         public override object EditValue
         {
             // Rebuilds the value from its yyyy-MM-dd text plus the time, an order every culture
-            // parses alike. Null reads as now, and a failed parse returns the raw base value.
+            // parses alike. Typed text is read day first, as the editor shows dates. Null reads as
+            // now, and a failed parse returns the raw base value.
             get
             {
                 try
@@ -46,10 +48,10 @@ namespace PluginInterface
                     DateTime dt = DateTime.Now;
                     if (base.EditValue != null)
                     {
-                        dt = Convert.ToDateTime(base.EditValue);
+                        dt = Convert.ToDateTime(base.EditValue, CultureInfo.GetCultureInfo("en-GB"));
                     }
                     return Convert.ToDateTime(string.Format("{0:yyyy-MM-dd}", dt) + " " +
-                        dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString() + "." + dt.Millisecond.ToString());
+                        dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString() + "." + dt.Millisecond.ToString("000"));
                 }
                 catch
                 {
@@ -67,18 +69,19 @@ namespace PluginInterface
             base.OnPaint(pe);
         }
         /// <summary>
-        /// A date is written as year-month-day; typed text that is no date yet is split as it
-        /// stands. Parts split on '-' are read as year, month and day. The month is clamped to 1-12
-        /// and the day to the month's length, so 24-2-30 becomes 29 Feb 2024. A non-numeric part
-        /// makes Convert.ToInt32 throw.
+        /// A date is written as day-month-year; typed text that is no date yet is split as it
+        /// stands. Parts split on '-' are read from the end as year, month and day, so month-year
+        /// text also reads. The month is clamped to 1-12 and the day to the month's length, so
+        /// 30-2-24 becomes 29 Feb 2024. An emptied field stays empty. A non-numeric part makes
+        /// Convert.ToInt32 throw.
         /// </summary>
         protected override void OnLeave(EventArgs e)
         {
-            string[] param1 = string.Format("{0:yyyy-M-d}", base.EditValue).Split(new char[] { '-' });
+            string[] param1 = string.Format("{0:d-M-yyyy}", base.EditValue).Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
             int tahun = 1, bulan = 1, hari = 1;
-            if (param1.Length > 0) tahun = Convert.ToInt32(param1[0]);
-            if (param1.Length > 1) bulan = Convert.ToInt32(param1[1]);
-            if (param1.Length > 2) hari = Convert.ToInt32(param1[2]);
+            if (param1.Length > 0) tahun = Convert.ToInt32(param1[param1.Length - 1]);
+            if (param1.Length > 1) bulan = Convert.ToInt32(param1[param1.Length - 2]);
+            if (param1.Length > 2) hari = Convert.ToInt32(param1[param1.Length - 3]);
 
             if (tahun < 1000) tahun += 2000;
             if (bulan <= 0) bulan = 1;
@@ -86,7 +89,7 @@ namespace PluginInterface
             if (hari <= 0) hari = 1;
             if (hari > DateTime.DaysInMonth(tahun, bulan)) hari = DateTime.DaysInMonth(tahun, bulan);
             
-            base.EditValue = new DateTime(tahun, bulan, hari, base.DateTime.Hour, base.DateTime.Minute, base.DateTime.Second, base.DateTime.Millisecond);
+            if (param1.Length > 0) base.EditValue = new DateTime(tahun, bulan, hari, base.DateTime.Hour, base.DateTime.Minute, base.DateTime.Second, base.DateTime.Millisecond);
 
 
 

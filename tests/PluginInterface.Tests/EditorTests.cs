@@ -188,14 +188,35 @@ public class DateEditTests
             Assert.Equal(new DateTime(2027, 1, 5), date.EditValue);
             date.Leave();
             Assert.Equal("05-01-2027", date.Text);
+
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                date.Text = "5-1-2027";
+                Assert.Equal(new DateTime(2027, 1, 5), date.EditValue);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            date.Leave();
+            Assert.Equal("05-01-2027", date.Text);
+
+            date.Text = string.Empty;
+            date.Leave();
+            Assert.Equal(string.Empty, date.Text);
+
+            Assert.Matches(date.Properties.Mask.EditMask, "14-12-1999");
+            Assert.Matches(date.Properties.Mask.EditMask, "5-1-2027");
         }
     }
 
     [Theory]
-    [InlineData("24-2-30", 2024, 2, 29)]
-    [InlineData("2023-13-40", 2023, 12, 31)]
-    [InlineData("2023-0-0", 2023, 1, 1)]
-    public void LeavingClampsTypedYearMonthDay(string typed, int year, int month, int day)
+    [InlineData("30-2-24", 2024, 2, 29)]
+    [InlineData("40-13-2023", 2023, 12, 31)]
+    [InlineData("0-0-2023", 2023, 1, 1)]
+    public void LeavingClampsTypedDayMonthYear(string typed, int year, int month, int day)
     {
         using (LeavingDateEdit date = new LeavingDateEdit())
         {
