@@ -109,6 +109,10 @@ namespace PluginInterface
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsProcessDone = true;
+            if (e.Error != null)
+            {
+                err_msg = e.Error.Message;
+            }
             DialogResult = DialogResult.OK;
         }
 

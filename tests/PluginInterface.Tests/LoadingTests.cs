@@ -43,6 +43,12 @@ public class LoadingTests
             // The loading form's separator is a hidden string; its stand-in is empty, so the two
             // characters that ShowLoading cuts come off the message itself.
             Assert.Equal(new[] { "R: the store is closed" }, modal.Messages);
+
+            failed = false;
+            FormPlugin.ShowLoading(() => throw new System.IO.IOException("ERR: the disk is full"), () => succeeded = true, () => failed = true, "Loading");
+            Assert.True(failed);
+            Assert.False(succeeded);
+            Assert.Equal("R: the disk is full", modal.Messages.Last());
         }
     }
 
