@@ -75,6 +75,15 @@ namespace PluginInterface
             numeral.Add(8, "Delapan");
             numeral.Add(9, "Sembilan");
             numeral.Add(10, "Sepuluh");
+            numeral.Add(11, "Sebelas");
+            numeral.Add(12, "Dua Belas");
+            numeral.Add(13, "Tiga Belas");
+            numeral.Add(14, "Empat Belas");
+            numeral.Add(15, "Lima Belas");
+            numeral.Add(16, "Enam Belas");
+            numeral.Add(17, "Tujuh Belas");
+            numeral.Add(18, "Delapan Belas");
+            numeral.Add(19, "Sembilan Belas");
             numeral.Add(20, "Dua Puluh");
             numeral.Add(30, "Tiga Puluh");
             numeral.Add(40, "Empat Puluh");
@@ -110,8 +119,8 @@ namespace PluginInterface
             numeral_desc.Add(numeral[5], "Lima");
             numeral_desc.Add(numeral[6], "Enam");
             numeral_desc.Add(numeral[7], "Tujuh");
-            numeral_desc.Add(numeral[8], "Dela");
-            numeral_desc.Add(numeral[9], "Sembi");
+            numeral_desc.Add(numeral[8], "Delapan");
+            numeral_desc.Add(numeral[9], "Sembilan");
             numeral_desc.Add(numeral[10], "Sepu");
 
 
@@ -175,8 +184,9 @@ namespace PluginInterface
                 }
                 if (j >= 10)
                 {
-                    perkata.Add(numeral_desc[numeral[j - (j % 10)]]);
-                    j %= 10;
+                    // 10 to 19 have words of their own, such as Lima Belas for 15.
+                    perkata.Add(numeral[j < 20 ? j : j - (j % 10)]);
+                    j = j < 20 ? 0 : j % 10;
                 }
                 if (j > 0)
                 {

@@ -236,6 +236,8 @@ public class TextTests
     [InlineData(5000, "Lima Ribu ")]
     [InlineData(1200000, "Satu Juta Dua Ratus Ribu ")]
     [InlineData(3004, "Tiga Ribu Empat ")]
+    [InlineData(98, "Sembilan Puluh Delapan ")]
+    [InlineData(15, "Lima Belas ")]
     public void Num2textSpellsGroupsOfThree(long n, string words)
     {
         Assert.Equal(words, _static.num2text(n));
