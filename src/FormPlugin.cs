@@ -165,32 +165,13 @@ namespace PluginInterface
 							SetOrShowErrMsg(StringDecoder.cc(1490113412) + text + StringDecoder.cc(1490113487) + ex3.Message);
 							return false;
 						}
-						if (ReConnectOnConnError(Conn, ex3.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true))
+						// A reconnect ends the caller's transaction and the work done in it, so inside one the
+						// fill fails instead of going on in a new transaction the caller never sees.
+						if (ReConnectOnConnError(Conn, ex3.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !flag)
 						{
-							if (flag)
-							{
-								tran = StartTransactionWithConnCheck(Conn, AskReconnectOnConnError: true, IsShowErrorMsg: true);
-								if (tran != null && tran.Connection != null)
-								{
-									sqlDataAdapter.SelectCommand.Transaction = tran;
-								}
-								else
-								{
-									if (Params != null)
-									{
-										Params.Clear();
-									}
-									if (sqlDataAdapter.SelectCommand != null)
-									{
-										sqlDataAdapter.SelectCommand.Parameters.Clear();
-										sqlDataAdapter.Dispose();
-									}
-									return false;
-								}
-							}
 							continue;
 						}
-						if (i < 2)
+						if (!flag && i < 2)
 						{
 							continue;
 						}
@@ -1378,7 +1359,7 @@ namespace PluginInterface
 			{
 				return vall;
 			}
-			if ((value_to_null.GetType() == typeof(string) && vall.ToString() == value_to_null.ToString()) || (value_to_null.GetType() != typeof(string) && vall == value_to_null))
+			if ((value_to_null.GetType() == typeof(string) && vall.ToString() == value_to_null.ToString()) || (value_to_null.GetType() != typeof(string) && vall.Equals(value_to_null)))
 			{
 				return DBNull.Value;
 			}
@@ -1849,15 +1830,20 @@ namespace PluginInterface
 					foreach (List<object> row in exec_query_full_output_datatable.rows)
 					{
 						DataRow dataRow = dataTable.NewRow();
-						for (int j = 0; j < exec_query_full_output_datatable.columns.Count; j++)
+						// k counts only the columns kept above, which skipped those without a name or type.
+						for (int j = 0, k = 0; j < exec_query_full_output_datatable.columns.Count; j++)
 						{
+							if (exec_query_full_output_datatable.columns[j][0].Trim() == string.Empty || exec_query_full_output_datatable.columns[j][1].Trim() == string.Empty)
+							{
+								continue;
+							}
 							if (row[j] == null || (!(row[j] is string) && row[j].ToString().Trim() == "DBNull.Value"))
 							{
-								dataRow[j] = DBNull.Value;
+								dataRow[k++] = DBNull.Value;
 							}
 							else
 							{
-								dataRow[j] = row[j];
+								dataRow[k++] = row[j];
 							}
 						}
 						dataTable.Rows.Add(dataRow);
@@ -2703,8 +2689,7 @@ namespace PluginInterface
 			DataSet dataSet = new DataSet();
 			List<SqlParameter> list = new List<SqlParameter>();
 			AddParam(list, new SqlParameter("@path", SqlDbType.NVarChar, 100)).Value = ModulePath.ToLower();
-			fillQuery12(dataSet, "dbo.usp_get_user_permission_usr_pms " + UserID + ",@path", "tTable", list);
-			if (dataSet.Tables["tTable"].Rows.Count <= 0)
+			if (!fillQuery12(dataSet, "dbo.usp_get_user_permission_usr_pms " + UserID + ",@path", "tTable", list) || dataSet.Tables["tTable"].Rows.Count <= 0)
 			{
 				return;
 			}
@@ -3617,32 +3602,13 @@ namespace PluginInterface
 						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + ex2.Message + "|s:" + text);
 						return false;
 					}
-					if (ReConnectOnConnError(connInner, ex2.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true))
+					// A reconnect ends the caller's transaction and the work done in it, so inside one the
+					// fill fails instead of going on in a new transaction the caller never sees.
+					if (ReConnectOnConnError(connInner, ex2.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !flag)
 					{
-						if (flag)
-						{
-							tran = StartTransactionWithConnCheck(connInner, AskReconnectOnConnError: true, IsShowErrorMsg: true);
-							if (tran != null && tran.Connection != null)
-							{
-								adapter.SelectCommand.Transaction = tran;
-							}
-							else
-							{
-								if (Params != null)
-								{
-									Params.Clear();
-								}
-								if (adapter.SelectCommand != null)
-								{
-									adapter.SelectCommand.Parameters.Clear();
-									adapter.Dispose();
-								}
-								return false;
-							}
-						}
 						continue;
 					}
-					if (i < 2)
+					if (!flag && i < 2)
 					{
 						continue;
 					}
@@ -3708,6 +3674,7 @@ namespace PluginInterface
 		private static void _WriteToServerLog(string message, SqlConnection inner_conn)
 		{
 			SqlCommand sqlCommand = new SqlCommand("dbo.usp_hlog_error", inner_conn);
+			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.Add("@message", SqlDbType.NVarChar, 500).Value = message;
 			sqlCommand.Parameters.Add("@suulgats_id", SqlDbType.Int).Value = DefaultSettings.suulgats_id;
 			try
@@ -3838,6 +3805,8 @@ namespace PluginInterface
 				catch (IOException ex)
 				{
 					SetOrShowErrMsg("[Програм]-ыг зогсоогоод дахин ажиллуулна уу, excel өмнө нээгдсэн байж магадгүй " + ex.Message);
+					printableComponentLink.Dispose();
+					printingSystem.Dispose();
 					saveFileDialog.Dispose();
 					return;
 				}

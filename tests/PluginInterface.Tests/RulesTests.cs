@@ -166,6 +166,7 @@ public class CheckTests
         Assert.Equal(5, FormPlugin.ISNULL(5, 0));
         Assert.Equal(DBNull.Value, FormPlugin.NULLIF("x", "x"));
         Assert.Equal("y", FormPlugin.NULLIF("y", "x"));
+        Assert.Equal(DBNull.Value, FormPlugin.NULLIF(0, 0));
         Assert.Null(FormPlugin.NULLIF(null, "x"));
     }
 
