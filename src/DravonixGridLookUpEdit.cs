@@ -649,7 +649,8 @@ namespace PluginInterface
                     }
                     else
                     {
-                        dra = dt.Select().Where(r => Convert.ChangeType(val, dt.Columns[ValueColumn].DataType).Equals(r[ValueColumn])).ToArray();
+                        object key = Convert.ChangeType(val, dt.Columns[ValueColumn].DataType);
+                        dra = dt.Select().Where(r => key.Equals(r[ValueColumn])).ToArray();
                     }
                 }
                 if ((dra != null) && (dra.Length > 0))
