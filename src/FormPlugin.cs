@@ -96,9 +96,9 @@ namespace PluginInterface
 						{
 							sqlDataAdapter.SelectCommand.Parameters.Add(param);
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							SetOrShowErrMsg(param.ParameterName + ":" + param.Value.ToString() + "[" + ex2.Message + "]" + ((strSelect.Length <= 50) ? strSelect : strSelect.Substring(0, 50)));
+							SetOrShowErrMsg(param.ParameterName + ":" + param.Value.ToString() + "[" + ex.Message + "]" + ((strSelect.Length <= 50) ? strSelect : strSelect.Substring(0, 50)));
 							return false;
 						}
 					}
@@ -106,10 +106,10 @@ namespace PluginInterface
 				}
 				sqlDataAdapter.SelectCommand.CommandType = commandType;
 				sqlDataAdapter.SelectCommand.CommandTimeout = 60000;
-				bool flag = false;
+				bool in_transaction = false;
 				if (tran != null)
 				{
-					flag = true;
+					in_transaction = true;
 					sqlDataAdapter.SelectCommand.Transaction = tran;
 				}
 				if (!NotRemoveTable && ds.Tables.IndexOf(strTableName) >= 0)
@@ -124,7 +124,7 @@ namespace PluginInterface
 					}
 					catch (Exception ex)
 					{
-						string text = ((strSelect.Length <= 50) ? strSelect : strSelect.Substring(0, 50));
+						string query_start = ((strSelect.Length <= 50) ? strSelect : strSelect.Substring(0, 50));
 						if (tran != null && tran.Connection != null)
 						{
 							try
@@ -135,7 +135,7 @@ namespace PluginInterface
 							{
 							}
 						}
-						SqlException ex3 = null;
+						SqlException sql_ex = null;
 						if (!(ex is SqlException))
 						{
 							if (Params != null)
@@ -147,11 +147,11 @@ namespace PluginInterface
 								sqlDataAdapter.SelectCommand.Parameters.Clear();
 								sqlDataAdapter.Dispose();
 							}
-							SetOrShowErrMsg(StringDecoder.cc(1490113412) + text + StringDecoder.cc(1490113487) + ex.Message);
+							SetOrShowErrMsg(StringDecoder.cc(1490113412) + query_start + StringDecoder.cc(1490113487) + ex.Message);
 							return false;
 						}
-						ex3 = (SqlException)ex;
-						if (ex3.Number >= 0)
+						sql_ex = (SqlException)ex;
+						if (sql_ex.Number >= 0)
 						{
 							if (Params != null)
 							{
@@ -162,16 +162,16 @@ namespace PluginInterface
 								sqlDataAdapter.SelectCommand.Parameters.Clear();
 								sqlDataAdapter.Dispose();
 							}
-							SetOrShowErrMsg(StringDecoder.cc(1490113412) + text + StringDecoder.cc(1490113487) + ex3.Message);
+							SetOrShowErrMsg(StringDecoder.cc(1490113412) + query_start + StringDecoder.cc(1490113487) + sql_ex.Message);
 							return false;
 						}
 						// A reconnect ends the caller's transaction and the work done in it, so inside one the
 						// fill fails instead of going on in a new transaction the caller never sees.
-						if (ReConnectOnConnError(Conn, ex3.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !flag)
+						if (ReConnectOnConnError(Conn, sql_ex.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !in_transaction)
 						{
 							continue;
 						}
-						if (!flag && i < 2)
+						if (!in_transaction && i < 2)
 						{
 							continue;
 						}
@@ -194,7 +194,7 @@ namespace PluginInterface
 							{
 							}
 						}
-						SetOrShowErrMsg("Өгөгдлийн сангийн дахин оролдсоны дараах алдаа:" + text + StringDecoder.cc(1490113487) + ex3.Message);
+						SetOrShowErrMsg("Өгөгдлийн сангийн дахин оролдсоны дараах алдаа:" + query_start + StringDecoder.cc(1490113487) + sql_ex.Message);
 						return false;
 					}
 					break;
@@ -1554,10 +1554,10 @@ namespace PluginInterface
 					pwd = _decode(StringDecoder.cc(1490115189))
 				};
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				common_Output.is_succeeded = false;
-				common_Output.msg = StringDecoder.cc(1490115286) + ex2.Message;
+				common_Output.msg = StringDecoder.cc(1490115286) + ex.Message;
 				return common_Output;
 			}
 			if (http_Client == null)
@@ -1600,9 +1600,9 @@ namespace PluginInterface
 			catch (Exception ex)
 			{
 				common_Output.is_succeeded = false;
-				bool num = ex is TaskCanceledException;
+				bool is_timeout = ex is TaskCanceledException;
 				string message = ex.InnerException?.Message;
-				common_Output.msg = "Орион суулгацны сервер рүү холбогдоход алдаа гарууд. " + (num ? "(Хугацаа дууссан)" : string.Empty) + ex.Message + ((!string.IsNullOrEmpty(message)) ? ("---" + message) : string.Empty);
+				common_Output.msg = "Орион суулгацны сервер рүү холбогдоход алдаа гарууд. " + (is_timeout ? "(Хугацаа дууссан)" : string.Empty) + ex.Message + ((!string.IsNullOrEmpty(message)) ? ("---" + message) : string.Empty);
 			}
 			if (common_Output.is_succeeded && dravonix_token.Trim() == string.Empty)
 			{
@@ -1667,9 +1667,9 @@ namespace PluginInterface
 			{
 				webapi_sql_params = new List<sql_param>();
 			}
-			sql_param sql_param2 = new sql_param(name, type, length, DBNull.Value);
-			webapi_sql_params.Add(sql_param2);
-			return sql_param2;
+			sql_param param = new sql_param(name, type, length, DBNull.Value);
+			webapi_sql_params.Add(param);
+			return param;
 		}
 
 		public sql_param webapi_add_sql_param(string name, string type, int length, object value)
@@ -1678,9 +1678,9 @@ namespace PluginInterface
 			{
 				webapi_sql_params = new List<sql_param>();
 			}
-			sql_param sql_param2 = new sql_param(name, type, length, value);
-			webapi_sql_params.Add(sql_param2);
-			return sql_param2;
+			sql_param param = new sql_param(name, type, length, value);
+			webapi_sql_params.Add(param);
+			return param;
 		}
 
 		public Common_Output webapi_dbres_fill_full(string _query, string _db_name, string _query_note)
@@ -1718,21 +1718,21 @@ namespace PluginInterface
 			Common_Output common_Output = new Common_Output();
 			common_Output.is_succeeded = true;
 			common_Output.msg = string.Empty;
-			exec_sql_input_full exec_sql_input_full2 = new exec_sql_input_full();
+			exec_sql_input_full input = new exec_sql_input_full();
 			if (db_server_name != null && db_server_name.Trim() != string.Empty)
 			{
-				exec_sql_input_full2.db_server_name = db_server_name;
+				input.db_server_name = db_server_name;
 			}
-			exec_sql_input_full2.db_name = _db_name;
-			exec_sql_input_full2.query = _query;
-			exec_sql_input_full2.sql_params = _params;
-			exec_sql_input_full2.is_stored_procedure = is_stored_procedure;
-			exec_sql_input_full2.access_code = GetDailyPwd(DateTime.Now);
-			exec_sql_input_full2.is_check_permission = false;
-			string text = JsonConvert.SerializeObject(exec_sql_input_full2);
-			if (exec_sql_input_full2.sql_params != null)
+			input.db_name = _db_name;
+			input.query = _query;
+			input.sql_params = _params;
+			input.is_stored_procedure = is_stored_procedure;
+			input.access_code = GetDailyPwd(DateTime.Now);
+			input.is_check_permission = false;
+			string json_input = JsonConvert.SerializeObject(input);
+			if (input.sql_params != null)
 			{
-				exec_sql_input_full2.sql_params.Clear();
+				input.sql_params.Clear();
 			}
 			if (_params != null)
 			{
@@ -1744,15 +1744,15 @@ namespace PluginInterface
 				webapi_sql_params.Clear();
 				webapi_sql_params = null;
 			}
-			Common_Output common_Output2 = _webapi_run_query("api/exec_query_full", text, _query_note);
-			if (!common_Output2.is_succeeded)
+			Common_Output query_output = _webapi_run_query("api/exec_query_full", json_input, _query_note);
+			if (!query_output.is_succeeded)
 			{
 				common_Output.is_succeeded = false;
-				common_Output.status_code = common_Output2.status_code;
-				common_Output.msg = common_Output2.msg;
+				common_Output.status_code = query_output.status_code;
+				common_Output.msg = query_output.msg;
 				return common_Output;
 			}
-			string msg = common_Output2.msg;
+			string msg = query_output.msg;
 			exec_query_full_output exec_query_full_output = null;
 			try
 			{
@@ -1777,13 +1777,13 @@ namespace PluginInterface
 			for (int i = 0; i < exec_query_full_output.results.Count; i++)
 			{
 				exec_query_full_output_datatable exec_query_full_output_datatable = exec_query_full_output.results[i];
-				string text2 = ((exec_query_full_output.results.Count != 1) ? (_table_name + "_" + i.ToString()) : _table_name);
-				if (_ds.Tables.IndexOf(text2) >= 0)
+				string result_table_name = ((exec_query_full_output.results.Count != 1) ? (_table_name + "_" + i.ToString()) : _table_name);
+				if (_ds.Tables.IndexOf(result_table_name) >= 0)
 				{
-					_ds.Tables.Remove(text2);
+					_ds.Tables.Remove(result_table_name);
 				}
 				DataTable dataTable = new DataTable();
-				dataTable.TableName = text2;
+				dataTable.TableName = result_table_name;
 				foreach (List<string> column in exec_query_full_output_datatable.columns)
 				{
 					if (!(column[0].Trim() == string.Empty) && !(column[1].Trim() == string.Empty))
@@ -1871,11 +1871,11 @@ namespace PluginInterface
 			common_Output.is_succeeded = false;
 			if (!_is_token_valid(dravonix_token))
 			{
-				Common_Output getDravonixSuulgatsToken = GetDravonixSuulgatsToken();
-				if (!getDravonixSuulgatsToken.is_succeeded)
+				Common_Output token_output = GetDravonixSuulgatsToken();
+				if (!token_output.is_succeeded)
 				{
 					common_Output.is_succeeded = false;
-					common_Output.msg = getDravonixSuulgatsToken.msg;
+					common_Output.msg = token_output.msg;
 					return common_Output;
 				}
 			}
@@ -1919,8 +1919,8 @@ namespace PluginInterface
 								{
 									if (httpResponseMessage.ToString().IndexOf("invalid, expired, revoked") >= 0)
 									{
-										Common_Output getDravonixSuulgatsToken2 = GetDravonixSuulgatsToken();
-										if (getDravonixSuulgatsToken2.is_succeeded)
+										Common_Output token_output = GetDravonixSuulgatsToken();
+										if (token_output.is_succeeded)
 										{
 											http_Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", dravonix_token);
 											if (i < 2)
@@ -1933,7 +1933,7 @@ namespace PluginInterface
 										}
 										else
 										{
-											common_Output.msg = action_name + StringDecoder.cc(1490112000) + (int)httpResponseMessage.StatusCode + StringDecoder.cc(1490116977) + getDravonixSuulgatsToken2.msg;
+											common_Output.msg = action_name + StringDecoder.cc(1490112000) + (int)httpResponseMessage.StatusCode + StringDecoder.cc(1490116977) + token_output.msg;
 										}
 									}
 									else
@@ -1958,9 +1958,9 @@ namespace PluginInterface
 				catch (Exception ex)
 				{
 					common_Output.is_succeeded = false;
-					bool num = ex is TaskCanceledException;
+					bool is_timeout = ex is TaskCanceledException;
 					string message = ex.InnerException?.Message;
-					common_Output.msg = action_name + StringDecoder.cc(1490112000) + (num ? "(Хугацаа дууссан)" : string.Empty) + ex.Message + ((!string.IsNullOrEmpty(message)) ? ("---" + message) : string.Empty);
+					common_Output.msg = action_name + StringDecoder.cc(1490112000) + (is_timeout ? "(Хугацаа дууссан)" : string.Empty) + ex.Message + ((!string.IsNullOrEmpty(message)) ? ("---" + message) : string.Empty);
 				}
 				break;
 			}
@@ -1983,8 +1983,8 @@ namespace PluginInterface
 
 		private static DialogResult _UpdateProductCost(string full_id, bool is_sto_move, int warehouse_id)
 		{
-			object[] array = new object[3] { full_id, is_sto_move, warehouse_id };
-			object[] moduleResultList = ShowModule("UpdateProductCost", array).resultList;
+			object[] param = new object[3] { full_id, is_sto_move, warehouse_id };
+			object[] moduleResultList = ShowModule("UpdateProductCost", param).resultList;
 			if (moduleResultList == null)
 			{
 				MessageBox.Show("Функцыг ажиллуулах үед алдаа гарлаа!");
@@ -2519,8 +2519,8 @@ namespace PluginInterface
 
 		public string GetDateEditMask()
 		{
-			string text = "-";
-			return string.Format(StringDecoder.cc(1490116720), StringDecoder.cc(1490116746), text, StringDecoder.cc(1490116781), text, StringDecoder.cc(1490116806));
+			string separator = "-";
+			return string.Format(StringDecoder.cc(1490116720), StringDecoder.cc(1490116746), separator, StringDecoder.cc(1490116781), separator, StringDecoder.cc(1490116806));
 		}
 
 		public void SetFocusNewRow_OnGrid(GridView view, DataTable dt, object new_id, string key_column_name)
@@ -2531,18 +2531,18 @@ namespace PluginInterface
 		public void SetFocusNewRow_OnGrid(GridView view, DataTable dt, object new_id, string key_column_name, bool value_is_str)
 		{
 			isLoading = true;
-			DataRow[] array;
+			DataRow[] rows;
 			if (!value_is_str)
 			{
-				array = dt.Select(key_column_name + "=" + new_id.ToString());
+				rows = dt.Select(key_column_name + "=" + new_id.ToString());
 			}
 			else
 			{
-				array = dt.Select(key_column_name + "='" + new_id.ToString() + "'");
+				rows = dt.Select(key_column_name + "='" + new_id.ToString() + "'");
 			}
-			if (array.Length != 0)
+			if (rows.Length != 0)
 			{
-				((ColumnView)view).FocusedRowHandle = ((ColumnView)view).GetRowHandle(dt.Rows.IndexOf(array[0]));
+				((ColumnView)view).FocusedRowHandle = ((ColumnView)view).GetRowHandle(dt.Rows.IndexOf(rows[0]));
 			}
 			isLoading = false;
 		}
@@ -2560,27 +2560,27 @@ namespace PluginInterface
 		{
 			if (regno.Length == 10 && Regex.Match(regno, "^[0-9]*$").Success)
 			{
-				int num = Convert.ToInt32(regno.Substring(2, 2));
-				int num2 = Convert.ToInt32(regno.Substring(4, 2));
-				int num3 = Convert.ToInt32(regno.Substring(6, 2));
-				if (num2 == 0 || (num2 > 12 && num2 <= 20) || num2 > 32)
+				int year = Convert.ToInt32(regno.Substring(2, 2));
+				int month = Convert.ToInt32(regno.Substring(4, 2));
+				int day = Convert.ToInt32(regno.Substring(6, 2));
+				if (month == 0 || (month > 12 && month <= 20) || month > 32)
 				{
 					return false;
 				}
-				if (num2 > 12)
+				if (month > 12)
 				{
-					num2 -= 20;
-					if (DateTime.Now.Year < num + 2000)
+					month -= 20;
+					if (DateTime.Now.Year < year + 2000)
 					{
 						return false;
 					}
-					num += 2000;
+					year += 2000;
 				}
 				else
 				{
-					num += 1900;
+					year += 1900;
 				}
-				if (num3 == 0 || DateTime.DaysInMonth(num, num2) < num3)
+				if (day == 0 || DateTime.DaysInMonth(year, month) < day)
 				{
 					return false;
 				}
@@ -2614,12 +2614,12 @@ namespace PluginInterface
 				{
 					return false;
 				}
-				int[] array = eanBarcode.Select((char c) => c - 48).ToArray();
-				int weight2 = ((weight == 3) ? 1 : 3);
-				int num = array.Last();
-				int num2 = array.Take(length - 1).Select((int step, int i) => step * ((i % 2 == 0) ? weight : weight2)).Sum();
-				int num3 = (10 - num2 % 10) % 10;
-				return num == num3;
+				int[] digits = eanBarcode.Select((char c) => c - 48).ToArray();
+				int other_weight = ((weight == 3) ? 1 : 3);
+				int check_digit = digits.Last();
+				int weighted_sum = digits.Take(length - 1).Select((int step, int i) => step * ((i % 2 == 0) ? weight : other_weight)).Sum();
+				int expected_check_digit = (10 - weighted_sum % 10) % 10;
+				return check_digit == expected_check_digit;
 			}
 			catch
 			{
@@ -2952,10 +2952,10 @@ namespace PluginInterface
 					{
 						sqlConnection.Open();
 					}
-					catch (SqlException ex2)
+					catch (SqlException retry_ex)
 					{
 						common_Output.is_succeeded = false;
-						common_Output.msg = ((caller_form_name != string.Empty) ? (caller_form_name + ":") : string.Empty) + "Өгөгдлийн сантай холбогдоход ахин алдаа гарлаа. Интернэт холболтоо шалгана уу." + ex2.Message;
+						common_Output.msg = ((caller_form_name != string.Empty) ? (caller_form_name + ":") : string.Empty) + "Өгөгдлийн сантай холбогдоход ахин алдаа гарлаа. Интернэт холболтоо шалгана уу." + retry_ex.Message;
 						return common_Output;
 					}
 					if (sqlConnection.State == ConnectionState.Open)
@@ -2976,7 +2976,7 @@ namespace PluginInterface
 					return common_Output;
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
 				try
 				{
@@ -2986,7 +2986,7 @@ namespace PluginInterface
 				{
 				}
 				common_Output.is_succeeded = false;
-				common_Output.msg = ((caller_form_name != string.Empty) ? (caller_form_name + ":") : string.Empty) + "Өгөгдлийн сантай холболт хийхэд алдаа гарлаа." + ex3.Message;
+				common_Output.msg = ((caller_form_name != string.Empty) ? (caller_form_name + ":") : string.Empty) + "Өгөгдлийн сантай холболт хийхэд алдаа гарлаа." + ex.Message;
 				return common_Output;
 			}
 			common_Output.is_succeeded = true;
@@ -3080,7 +3080,7 @@ namespace PluginInterface
 				}
 				catch (Exception ex)
 				{
-					SqlException ex2 = null;
+					SqlException sql_ex = null;
 					if (!(ex is SqlException))
 					{
 						if (IsShowErrorMsg)
@@ -3097,24 +3097,24 @@ namespace PluginInterface
 						}
 						return null;
 					}
-					ex2 = (SqlException)ex;
-					if (ex2.Number >= 0)
+					sql_ex = (SqlException)ex;
+					if (sql_ex.Number >= 0)
 					{
 						if (IsShowErrorMsg)
 						{
-							SetOrShowErrMsg("Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + ex2.Message);
+							SetOrShowErrMsg("Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + sql_ex.Message);
 						}
 						else if (fLoadingForm == null)
 						{
-							FormPlugin.onWriteLog?.Invoke("Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + ex2.Message, HomeMessageType.ErrorMessage, Color.Black, false, true, false, null, string.Empty, null);
+							FormPlugin.onWriteLog?.Invoke("Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + sql_ex.Message, HomeMessageType.ErrorMessage, Color.Black, false, true, false, null, string.Empty, null);
 						}
 						else
 						{
-							fLoadingForm.err_msg = "Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + ex2.Message;
+							fLoadingForm.err_msg = "Өгөгдлийн сан дээр Transaction эхлэх үед алдаа гарлаа: " + sql_ex.Message;
 						}
 						return null;
 					}
-					if (ReConnectOnConnError(connInner, ex2.Message, AskReconnectOnConnError, IsShowErrorMsg))
+					if (ReConnectOnConnError(connInner, sql_ex.Message, AskReconnectOnConnError, IsShowErrorMsg))
 					{
 						if (i < 2)
 						{
@@ -3122,15 +3122,15 @@ namespace PluginInterface
 						}
 						if (IsShowErrorMsg)
 						{
-							SetOrShowErrMsg("Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + ex2.Message);
+							SetOrShowErrMsg("Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + sql_ex.Message);
 						}
 						else if (fLoadingForm == null)
 						{
-							FormPlugin.onWriteLog?.Invoke("Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + ex2.Message, HomeMessageType.ErrorMessage, Color.Black, false, true, false, null, string.Empty, null);
+							FormPlugin.onWriteLog?.Invoke("Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + sql_ex.Message, HomeMessageType.ErrorMessage, Color.Black, false, true, false, null, string.Empty, null);
 						}
 						else
 						{
-							fLoadingForm.err_msg = "Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + ex2.Message;
+							fLoadingForm.err_msg = "Өгөгдлийн сангийн Transaction эхлэхэд алдаа гарлаа(Дахин оролдсоны дараа): " + sql_ex.Message;
 						}
 						return null;
 					}
@@ -3297,19 +3297,19 @@ namespace PluginInterface
 		private static string _sha256(string inputString)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			SHA256Managed sHA256Managed = new SHA256Managed();
+			SHA256Managed sha256 = new SHA256Managed();
 			try
 			{
 				byte[] bytes = Encoding.UTF32.GetBytes(inputString);
-				byte[] array = sHA256Managed.ComputeHash(bytes);
-				foreach (byte b in array)
+				byte[] hash = sha256.ComputeHash(bytes);
+				foreach (byte b in hash)
 				{
 					stringBuilder.Append($"{b:x2}");
 				}
 			}
 			finally
 			{
-				((IDisposable)sHA256Managed).Dispose();
+				((IDisposable)sha256).Dispose();
 			}
 			return stringBuilder.ToString();
 		}
@@ -3332,11 +3332,11 @@ namespace PluginInterface
 
 		private bool _openExtForm(string full_id, string guilgee_type_code, object[] param)
 		{
-			object[] array = null;
+			object[] result_list = null;
 			if (guilgee_type_code == "INV" || guilgee_type_code == "ADJ")
 			{
-				array = ShowModule("ProductMovement", param).resultList;
-				if (array == null)
+				result_list = ShowModule("ProductMovement", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
@@ -3344,8 +3344,8 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code == "TRD")
 			{
-				array = ShowModule("TradeSalePurchase", param).resultList;
-				if (array == null)
+				result_list = ShowModule("TradeSalePurchase", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
@@ -3353,8 +3353,8 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code == "BIL")
 			{
-				array = ShowModule("BankMovement", param).resultList;
-				if (array == null)
+				result_list = ShowModule("BankMovement", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Bank дата байхгүй байна");
 					return false;
@@ -3362,8 +3362,8 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code == "GLDOVERALL")
 			{
-				array = ShowModule("GoldExport", param).resultList;
-				if (array == null)
+				result_list = ShowModule("GoldExport", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
@@ -3371,8 +3371,8 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code.IndexOf("IMP") > -1)
 			{
-				array = ShowModule("ImportForm", param).resultList;
-				if (array == null)
+				result_list = ShowModule("ImportForm", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
@@ -3380,8 +3380,8 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code == "EXP")
 			{
-				array = ShowModule("ImportForm", param).resultList;
-				if (array == null)
+				result_list = ShowModule("ImportForm", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
@@ -3393,9 +3393,9 @@ namespace PluginInterface
 				DBRes.Fill(dataSet, StringDecoder.cc(1490121957) + EscapeEqualOperator(full_id) + "'", "tTable");
 				if (dataSet.Tables["tTable"].Rows.Count > 0 && !NULL.Contains(dataSet.Tables["tTable"].Rows[0][0]))
 				{
-					object[] param2 = new object[1] { dataSet.Tables["tTable"].Rows[0][0] };
-					array = ShowModule("PurchaseContSaleCont", param2).resultList;
-					if (array == null)
+					object[] contract_param = new object[1] { dataSet.Tables["tTable"].Rows[0][0] };
+					result_list = ShowModule("PurchaseContSaleCont", contract_param).resultList;
+					if (result_list == null)
 					{
 						SetOrShowErrMsg("Модуль байхгүй байна");
 						return false;
@@ -3404,14 +3404,14 @@ namespace PluginInterface
 			}
 			if (guilgee_type_code == "truck_in_out")
 			{
-				array = ShowModule("TruckImport", param).resultList;
-				if (array == null)
+				result_list = ShowModule("TruckImport", param).resultList;
+				if (result_list == null)
 				{
 					SetOrShowErrMsg("Модуль байхгүй байна");
 					return false;
 				}
 			}
-			if (array != null && array.Length > 1 && !NULL.Contains(array[1]) && Convert.ToBoolean(array[1]))
+			if (result_list != null && result_list.Length > 1 && !NULL.Contains(result_list[1]) && Convert.ToBoolean(result_list[1]))
 			{
 				return true;
 			}
@@ -3519,10 +3519,10 @@ namespace PluginInterface
 		public static bool fillQuery12(DataSet ds, string sQuery, string sTableName, SqlConnection connInner, List<SqlParameter> Params, SqlTransaction tran, CommandType ct)
 		{
 			SqlDataAdapter adapter = new SqlDataAdapter(sQuery, connInner);
-			bool flag = false;
+			bool in_transaction = false;
 			if (tran != null)
 			{
-				flag = true;
+				in_transaction = true;
 				adapter.SelectCommand.Transaction = tran;
 			}
 			adapter.SelectCommand.CommandTimeout = 6000;
@@ -3553,7 +3553,7 @@ namespace PluginInterface
 				}
 				catch (Exception ex)
 				{
-					string text = ((sQuery.Length <= 50) ? sQuery : sQuery.Substring(0, 50));
+					string query_start = ((sQuery.Length <= 50) ? sQuery : sQuery.Substring(0, 50));
 					if (tran != null && tran.Connection != null)
 					{
 						try
@@ -3572,7 +3572,7 @@ namespace PluginInterface
 							continue;
 						}
 					}
-					SqlException ex2 = null;
+					SqlException sql_ex = null;
 					if (!(ex is SqlException))
 					{
 						if (Params != null)
@@ -3584,11 +3584,11 @@ namespace PluginInterface
 							adapter.SelectCommand.Parameters.Clear();
 							adapter.Dispose();
 						}
-						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + ex.Message + "|s:" + text);
+						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + ex.Message + "|s:" + query_start);
 						return false;
 					}
-					ex2 = (SqlException)ex;
-					if (ex2.Number >= 0)
+					sql_ex = (SqlException)ex;
+					if (sql_ex.Number >= 0)
 					{
 						if (Params != null)
 						{
@@ -3599,16 +3599,16 @@ namespace PluginInterface
 							adapter.SelectCommand.Parameters.Clear();
 							adapter.Dispose();
 						}
-						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + ex2.Message + "|s:" + text);
+						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + sql_ex.Message + "|s:" + query_start);
 						return false;
 					}
 					// A reconnect ends the caller's transaction and the work done in it, so inside one the
 					// fill fails instead of going on in a new transaction the caller never sees.
-					if (ReConnectOnConnError(connInner, ex2.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !flag)
+					if (ReConnectOnConnError(connInner, sql_ex.Message, AskReconnectOnConnError: true, IsShowErrorMsg: true) && !in_transaction)
 					{
 						continue;
 					}
-					if (!flag && i < 2)
+					if (!in_transaction && i < 2)
 					{
 						continue;
 					}
@@ -3631,7 +3631,7 @@ namespace PluginInterface
 						{
 						}
 					}
-					SetOrShowErrMsg("Өгөгдлийн сангийн дахин оролдсоны дараах алдаа:" + ex2.Message + "|s:" + text);
+					SetOrShowErrMsg("Өгөгдлийн сангийн дахин оролдсоны дараах алдаа:" + sql_ex.Message + "|s:" + query_start);
 					return false;
 				}
 				break;
