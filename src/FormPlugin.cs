@@ -17,7 +17,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
@@ -135,7 +134,6 @@ namespace PluginInterface
 							{
 							}
 						}
-						SqlException sql_ex = null;
 						if (!(ex is SqlException))
 						{
 							if (Params != null)
@@ -150,7 +148,7 @@ namespace PluginInterface
 							SetOrShowErrMsg(StringDecoder.cc(1490113412) + query_start + StringDecoder.cc(1490113487) + ex.Message);
 							return false;
 						}
-						sql_ex = (SqlException)ex;
+						SqlException sql_ex = (SqlException)ex;
 						if (sql_ex.Number >= 0)
 						{
 							if (Params != null)
@@ -1424,22 +1422,22 @@ namespace PluginInterface
 
 		public static void ShowLoading(FLoadingForm.TheProcess _theProcess)
 		{
-			ShowLoading(_theProcess, (FLoadingForm.TheActionIfSucceed)null, (FLoadingForm.TheActionIfErrorOccured)null, "Өгөгдөл ачаалж байна");
+			ShowLoading(_theProcess, null, null, "Өгөгдөл ачаалж байна");
 		}
 
 		public static void ShowLoading(FLoadingForm.TheProcess _theProcess, string message)
 		{
-			ShowLoading(_theProcess, (FLoadingForm.TheActionIfSucceed)null, (FLoadingForm.TheActionIfErrorOccured)null, message);
+			ShowLoading(_theProcess, null, null, message);
 		}
 
 		public static void ShowLoading(FLoadingForm.TheProcess _theProcess, FLoadingForm.TheActionIfSucceed _theActionIfSucceed)
 		{
-			ShowLoading(_theProcess, _theActionIfSucceed, (FLoadingForm.TheActionIfErrorOccured)null, "Өгөгдөл ачаалж байна");
+			ShowLoading(_theProcess, _theActionIfSucceed, null, "Өгөгдөл ачаалж байна");
 		}
 
 		public static void ShowLoading(FLoadingForm.TheProcess _theProcess, FLoadingForm.TheActionIfSucceed _theActionIfSucceed, string message)
 		{
-			ShowLoading(_theProcess, _theActionIfSucceed, (FLoadingForm.TheActionIfErrorOccured)null, message);
+			ShowLoading(_theProcess, _theActionIfSucceed, null, message);
 		}
 
 		public static void ShowLoading(FLoadingForm.TheProcess _theProcess, FLoadingForm.TheActionIfSucceed _theActionIfSucceed, FLoadingForm.TheActionIfErrorOccured _theActionIfErrorOccured)
@@ -2542,7 +2540,7 @@ namespace PluginInterface
 			}
 			if (rows.Length != 0)
 			{
-				((ColumnView)view).FocusedRowHandle = ((ColumnView)view).GetRowHandle(dt.Rows.IndexOf(rows[0]));
+				view.FocusedRowHandle = view.GetRowHandle(dt.Rows.IndexOf(rows[0]));
 			}
 			isLoading = false;
 		}
@@ -2614,7 +2612,7 @@ namespace PluginInterface
 				{
 					return false;
 				}
-				int[] digits = eanBarcode.Select((char c) => c - 48).ToArray();
+				int[] digits = eanBarcode.Select((char c) => c - '0').ToArray();
 				int other_weight = ((weight == 3) ? 1 : 3);
 				int check_digit = digits.Last();
 				int weighted_sum = digits.Take(length - 1).Select((int step, int i) => step * ((i % 2 == 0) ? weight : other_weight)).Sum();
@@ -3080,7 +3078,6 @@ namespace PluginInterface
 				}
 				catch (Exception ex)
 				{
-					SqlException sql_ex = null;
 					if (!(ex is SqlException))
 					{
 						if (IsShowErrorMsg)
@@ -3097,7 +3094,7 @@ namespace PluginInterface
 						}
 						return null;
 					}
-					sql_ex = (SqlException)ex;
+					SqlException sql_ex = (SqlException)ex;
 					if (sql_ex.Number >= 0)
 					{
 						if (IsShowErrorMsg)
@@ -3309,7 +3306,7 @@ namespace PluginInterface
 			}
 			finally
 			{
-				((IDisposable)sha256).Dispose();
+				sha256.Dispose();
 			}
 			return stringBuilder.ToString();
 		}
@@ -3572,7 +3569,6 @@ namespace PluginInterface
 							continue;
 						}
 					}
-					SqlException sql_ex = null;
 					if (!(ex is SqlException))
 					{
 						if (Params != null)
@@ -3587,7 +3583,7 @@ namespace PluginInterface
 						_WriteToServerLog("Өгөгдлийн сангийн алдаа:" + ex.Message + "|s:" + query_start);
 						return false;
 					}
-					sql_ex = (SqlException)ex;
+					SqlException sql_ex = (SqlException)ex;
 					if (sql_ex.Number >= 0)
 					{
 						if (Params != null)
@@ -3650,13 +3646,12 @@ namespace PluginInterface
 
 		private static void _WriteToServerLog(string message)
 		{
-			SqlConnection sqlConnection = null;
 			Common_Output common_Output = ConnectToInnerDB("WriteToServerLog");
 			if (!common_Output.is_succeeded || common_Output.object_result == null)
 			{
 				return;
 			}
-			sqlConnection = (SqlConnection)common_Output.object_result;
+			SqlConnection sqlConnection = (SqlConnection)common_Output.object_result;
 			if (sqlConnection.State != ConnectionState.Open)
 			{
 				return;
