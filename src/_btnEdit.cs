@@ -32,15 +32,15 @@ namespace PluginInterface
         #region delegate and events
 
         public delegate void topmost();
-        private topmost _nm;
-        public event topmost _topmost { add { _nm += value; } remove { _nm -= value; } }
+        private topmost _topmost_handler;
+        public event topmost _topmost { add { _topmost_handler += value; } remove { _topmost_handler -= value; } }
         public delegate void valuechanged(object[] param);
-        private valuechanged _nm2;
-        public event valuechanged _valuechanged { add { _nm2 += value; } remove { _nm2 -= value; } }
+        private valuechanged _valuechanged_handler;
+        public event valuechanged _valuechanged { add { _valuechanged_handler += value; } remove { _valuechanged_handler -= value; } }
 
         public delegate void dbchange();
-        private dbchange _nm3;
-        public event dbchange _dbchange { add { _nm3 += value; } remove { _nm3 -= value; } }
+        private dbchange _dbchange_handler;
+        public event dbchange _dbchange { add { _dbchange_handler += value; } remove { _dbchange_handler -= value; } }
 
 
         #endregion
@@ -198,7 +198,7 @@ namespace PluginInterface
                 this.ToolTip = string.Empty;
                 if (_choosed_ids == -1)
                 {
-                    if (_nm2 != null) _nm2(null);
+                    if (_valuechanged_handler != null) _valuechanged_handler(null);
 
                 }
                 else
@@ -212,7 +212,7 @@ namespace PluginInterface
                     if (Data.Tables.IndexOf(DS_NAME) < 0)
                     {
                         _choosed_ids = -1;
-                        if (_nm2 != null) _nm2(null);
+                        if (_valuechanged_handler != null) _valuechanged_handler(null);
                         return;
                     }
 
@@ -238,7 +238,7 @@ namespace PluginInterface
                         _choosed_ids = -1;
                     }
 
-                    if (_nm2 != null) _nm2(val);
+                    if (_valuechanged_handler != null) _valuechanged_handler(val);
                 }
             }
         }
@@ -291,12 +291,12 @@ namespace PluginInterface
         private Keys character_input = new Keys();
         /// <summary>
         /// In barcode mode the key code recorded by KeyDown replaces the typed char for top-row
-        /// digit keys. Codes 48-57 are Keys.D0 to D9, so for example Shift+D1 still yields '1'.
+        /// digit keys, Keys.D0 to D9, so for example Shift+D1 still yields '1'.
         /// </summary>
         void _btnEdit_KeyPress(object sender, KeyPressEventArgs e)
         {
             if(!isForBarcode) return;
-            if ((int)character_input >= 48 && (int)character_input <= 57)
+            if (character_input >= Keys.D0 && character_input <= Keys.D9)
             {
                 switch (character_input)
                 {
@@ -354,7 +354,7 @@ namespace PluginInterface
             if (e.Button.Kind == ButtonPredefines.Plus)
             {
                 object[] param = new object[] { _choosed_id, _user_id };
-                if(_nm != null) _nm();
+                if(_topmost_handler != null) _topmost_handler();
                 object[] res = FormPlugin.ShowModule(_moduleName, param).resultList;
 
                 if (res == null)
@@ -369,7 +369,7 @@ namespace PluginInterface
                 if (res.Length > 1 && !FormPlugin.NULL.Contains(res[1]) && Convert.ToBoolean(res[1]))
                 {
                     LoadData();
-                    if (_nm3 != null) _nm3();
+                    if (_dbchange_handler != null) _dbchange_handler();
                 }
 
                 // A missing, null or negative id restores the previous choice.
