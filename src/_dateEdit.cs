@@ -32,8 +32,8 @@ namespace PluginInterface
         /// </summary>
         string getEditMask()
         {
-            string _tt = "(0[1-9]|[1-9]|[12][0-9]|3[01])";
-            return string.Format("^((({0})|({1})[-]{0})[-]{2}\\s*)?$", "(0[1-9]|1[012]|[1-9])", _tt, "((19|20)\\d\\d)");
+            string day_pattern = "(0[1-9]|[1-9]|[12][0-9]|3[01])";
+            return string.Format("^((({0})|({1})[-]{0})[-]{2}\\s*)?$", "(0[1-9]|1[012]|[1-9])", day_pattern, "((19|20)\\d\\d)");
         }
 
         public override object EditValue
@@ -77,11 +77,11 @@ namespace PluginInterface
         /// </summary>
         protected override void OnLeave(EventArgs e)
         {
-            string[] param1 = string.Format("{0:d-M-yyyy}", base.EditValue).Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = string.Format("{0:d-M-yyyy}", base.EditValue).Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
             int tahun = 1, bulan = 1, hari = 1;
-            if (param1.Length > 0) tahun = Convert.ToInt32(param1[param1.Length - 1]);
-            if (param1.Length > 1) bulan = Convert.ToInt32(param1[param1.Length - 2]);
-            if (param1.Length > 2) hari = Convert.ToInt32(param1[param1.Length - 3]);
+            if (parts.Length > 0) tahun = Convert.ToInt32(parts[parts.Length - 1]);
+            if (parts.Length > 1) bulan = Convert.ToInt32(parts[parts.Length - 2]);
+            if (parts.Length > 2) hari = Convert.ToInt32(parts[parts.Length - 3]);
 
             if (tahun < 1000) tahun += 2000;
             if (bulan <= 0) bulan = 1;
@@ -89,7 +89,7 @@ namespace PluginInterface
             if (hari <= 0) hari = 1;
             if (hari > DateTime.DaysInMonth(tahun, bulan)) hari = DateTime.DaysInMonth(tahun, bulan);
             
-            if (param1.Length > 0) base.EditValue = new DateTime(tahun, bulan, hari, base.DateTime.Hour, base.DateTime.Minute, base.DateTime.Second, base.DateTime.Millisecond);
+            if (parts.Length > 0) base.EditValue = new DateTime(tahun, bulan, hari, base.DateTime.Hour, base.DateTime.Minute, base.DateTime.Second, base.DateTime.Millisecond);
 
 
 
