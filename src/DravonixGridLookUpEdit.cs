@@ -1260,9 +1260,9 @@ namespace PluginInterface
         static extern short GetKeyState(ushort p);
         private void timer1_Tick(object sender, EventArgs e)
         {
-            // Called every 100 ms. It polls key code 1 and reacts only when the returned state
-            // differs from the last poll, so only a press or release triggers the check.
-            vKey = GetKeyState(1);
+            // Called every 100 ms. It polls the left mouse button and reacts only when the returned
+            // state differs from the last poll, so only a press or release triggers the check.
+            vKey = GetKeyState((ushort)Keys.LButton);
             if (vKey != prevvKey)
             {
                 prevvKey = vKey;
@@ -1271,13 +1271,11 @@ namespace PluginInterface
         }
         private void closeDropDownFormOnDemand()
         {
-            // Both flag names read the opposite way to what they test. Each is set when the cursor
-            // lies outside: the first check is against the popup bounds, the second against this
-            // control. The popup closes only when the cursor is outside both.
+            // The popup closes only when the cursor is outside both the popup and this control.
             if ((drop_state == eDropState.Dropped) && (phf != null) && phf.Visible)
             {
-                bool IsMouseInsideDropDownForm = false;
-                bool IsMouseInsideThisForm = false;
+                bool IsMouseOutsideThisControl = false;
+                bool IsMouseOutsideDropDownForm = false;
                 Rectangle rect;
                 Point pn = new Point();
                 GetCursorPos(ref pn);
@@ -1287,10 +1285,10 @@ namespace PluginInterface
                 if (pn.X < phf.Left || pn.Y < phf.Top ||
                     pn.X > phf.Left + phf.Width || pn.Y > phf.Top + phf.Height)
                 {
-                    IsMouseInsideThisForm = true;
+                    IsMouseOutsideDropDownForm = true;
                 }
-                // If PointToScreen throws, for example when there is no Parent, the second flag
-                // stays false and the popup stays open.
+                // If PointToScreen throws, for example when there is no Parent,
+                // IsMouseOutsideThisControl stays false and the popup stays open.
                 try
                 {
                     rect = new Rectangle(this.Parent.PointToScreen(new Point(this.Bounds.X, this.Bounds.Y)), new Size(this.Width,
@@ -1298,13 +1296,13 @@ namespace PluginInterface
                     if (pn.X < rect.Left || pn.Y < rect.Top ||
             pn.X > rect.Left + rect.Width || pn.Y > rect.Top + rect.Height)
                     {
-                        IsMouseInsideDropDownForm = true;
+                        IsMouseOutsideThisControl = true;
                     }
                 }
                 catch
                 {
                 }
-                if (IsMouseInsideDropDownForm && IsMouseInsideThisForm)
+                if (IsMouseOutsideThisControl && IsMouseOutsideDropDownForm)
                 {
                     DropDown_Close();
                 }
