@@ -1,4 +1,4 @@
--- The tables and procedures that the library's jobs read, in the plainest form the SQL Server
+-- The tables and procedures that the library reads, in the plainest form the SQL Server
 -- stand-in (stubs/SqlServer) runs. Batches are separated by GO.
 
 -- Stores: Check_IsAll_Delguur looks for a design with an id of 0 or below.
