@@ -46,9 +46,9 @@ namespace PluginInterface
         /// 8 hex digits from string.GetHashCode. That value is not guaranteed to stay the same
         /// across processes or runtimes.
         /// </summary>
-        public static string GetShortHash(string sss)
+        public static string GetShortHash(string value)
         {
-            return string.Format("{0:X8}", sss.GetHashCode());
+            return string.Format("{0:X8}", value.GetHashCode());
         }
 
         static Dictionary<double, string> numeral = new Dictionary<double, string>();
