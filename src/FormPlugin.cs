@@ -1751,10 +1751,10 @@ namespace PluginInterface
 				return common_Output;
 			}
 			string msg = query_output.msg;
-			exec_query_full_output exec_query_full_output = null;
+			exec_query_full_output output = null;
 			try
 			{
-				exec_query_full_output = JsonConvert.DeserializeObject<exec_query_full_output>(msg);
+				output = JsonConvert.DeserializeObject<exec_query_full_output>(msg);
 			}
 			catch (Exception ex)
 			{
@@ -1762,27 +1762,27 @@ namespace PluginInterface
 				common_Output.msg = ((_query_note == string.Empty) ? string.Empty : (_query_note + "--")) + "Өгөгдлийн санд лавлагаа өгөхөд алдаа гарлаа:" + ex.Message;
 				return common_Output;
 			}
-			if (!exec_query_full_output.is_succeeded)
+			if (!output.is_succeeded)
 			{
 				common_Output.is_succeeded = false;
-				common_Output.msg = ((_query_note == string.Empty) ? string.Empty : (_query_note + "--")) + exec_query_full_output.msg;
+				common_Output.msg = ((_query_note == string.Empty) ? string.Empty : (_query_note + "--")) + output.msg;
 				return common_Output;
 			}
 			if (_ds.Tables.IndexOf(_table_name) >= 0)
 			{
 				_ds.Tables.Remove(_table_name);
 			}
-			for (int i = 0; i < exec_query_full_output.results.Count; i++)
+			for (int i = 0; i < output.results.Count; i++)
 			{
-				exec_query_full_output_datatable exec_query_full_output_datatable = exec_query_full_output.results[i];
-				string result_table_name = ((exec_query_full_output.results.Count != 1) ? (_table_name + "_" + i.ToString()) : _table_name);
+				exec_query_full_output_datatable result = output.results[i];
+				string result_table_name = ((output.results.Count != 1) ? (_table_name + "_" + i.ToString()) : _table_name);
 				if (_ds.Tables.IndexOf(result_table_name) >= 0)
 				{
 					_ds.Tables.Remove(result_table_name);
 				}
 				DataTable dataTable = new DataTable();
 				dataTable.TableName = result_table_name;
-				foreach (List<string> column in exec_query_full_output_datatable.columns)
+				foreach (List<string> column in result.columns)
 				{
 					if (!(column[0].Trim() == string.Empty) && !(column[1].Trim() == string.Empty))
 					{
@@ -1825,13 +1825,13 @@ namespace PluginInterface
 				}
 				try
 				{
-					foreach (List<object> row in exec_query_full_output_datatable.rows)
+					foreach (List<object> row in result.rows)
 					{
 						DataRow dataRow = dataTable.NewRow();
 						// k counts only the columns kept above, which skipped those without a name or type.
-						for (int j = 0, k = 0; j < exec_query_full_output_datatable.columns.Count; j++)
+						for (int j = 0, k = 0; j < result.columns.Count; j++)
 						{
-							if (exec_query_full_output_datatable.columns[j][0].Trim() == string.Empty || exec_query_full_output_datatable.columns[j][1].Trim() == string.Empty)
+							if (result.columns[j][0].Trim() == string.Empty || result.columns[j][1].Trim() == string.Empty)
 							{
 								continue;
 							}
