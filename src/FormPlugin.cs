@@ -1782,10 +1782,14 @@ namespace PluginInterface
 				}
 				DataTable dataTable = new DataTable();
 				dataTable.TableName = result_table_name;
-				foreach (List<string> column in result.columns)
+				// The source index of each column kept; those without a name or type are skipped.
+				List<int> kept_columns = new List<int>();
+				for (int j = 0; j < result.columns.Count; j++)
 				{
+					List<string> column = result.columns[j];
 					if (!(column[0].Trim() == string.Empty) && !(column[1].Trim() == string.Empty))
 					{
+						kept_columns.Add(j);
 						DataColumn dataColumn = new DataColumn();
 						dataColumn.ColumnName = column[0].Trim();
 						switch (column[1])
@@ -1828,20 +1832,16 @@ namespace PluginInterface
 					foreach (List<object> row in result.rows)
 					{
 						DataRow dataRow = dataTable.NewRow();
-						// k counts only the columns kept above, which skipped those without a name or type.
-						for (int j = 0, k = 0; j < result.columns.Count; j++)
+						for (int k = 0; k < kept_columns.Count; k++)
 						{
-							if (result.columns[j][0].Trim() == string.Empty || result.columns[j][1].Trim() == string.Empty)
-							{
-								continue;
-							}
+							int j = kept_columns[k];
 							if (row[j] == null || (!(row[j] is string) && row[j].ToString().Trim() == "DBNull.Value"))
 							{
-								dataRow[k++] = DBNull.Value;
+								dataRow[k] = DBNull.Value;
 							}
 							else
 							{
-								dataRow[k++] = row[j];
+								dataRow[k] = row[j];
 							}
 						}
 						dataTable.Rows.Add(dataRow);
